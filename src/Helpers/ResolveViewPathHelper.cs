@@ -1,0 +1,51 @@
+using MelveVo.Plugin.Misc.ProductBundles.Infrastructure.Cache;
+using Nop.Core.Infrastructure;
+using Nop.Services.Themes;
+
+namespace MelveVo.Plugin.Misc.ProductBundles.Helpers;
+
+/// <summary>
+/// Provides helper methods for resolving view and style paths for the current theme.
+/// </summary>
+public class ResolveViewPathHelper {
+
+    public static async Task<string> GetThemesPathAsync(string file) {
+        string currentThemeName = await EngineContext.Current.Resolve<IThemeContext>().GetWorkingThemeNameAsync();
+        var slug = EngineContext.Current.Resolve<Nop.Core.Caching.IStaticCacheManager>();
+        var cacheKey = slug.PrepareKeyForDefaultCache(ProductBundlesCacheKeys.THEMES_PATH_CacheKey, currentThemeName, file);
+        return await slug.GetAsync(cacheKey, () => {
+            var _fileProvider = EngineContext.Current.Resolve<Nop.Core.Infrastructure.INopFileProvider>();
+            
+            var currentViewPath = "/Themes/" + currentThemeName + "/Views/ProductBundles/" + file;
+            if (!_fileProvider.FileExists(_fileProvider.MapPath(currentViewPath))) {
+                currentViewPath = "/Plugins/MelveVo.ProductBundles/Views/" + file;
+                if (!_fileProvider.FileExists(_fileProvider.MapPath(currentViewPath))) {
+                    currentViewPath = PluginLog.Folder + "Themes/" + currentThemeName + "/Views/" + file;
+                    if (!_fileProvider.FileExists(_fileProvider.MapPath(currentViewPath))) {
+                        currentViewPath = PluginLog.Folder + "Views/" + file;
+                    }
+                }
+            }
+            
+            return currentViewPath;
+        });
+    }
+
+    public static async Task<string> GetThemesStyleAsync(string file) {
+        string currentThemeName = await EngineContext.Current.Resolve<IThemeContext>().GetWorkingThemeNameAsync();
+
+        var slug = EngineContext.Current.Resolve<Nop.Core.Caching.IStaticCacheManager>();
+        var cacheKey = slug.PrepareKeyForDefaultCache(ProductBundlesCacheKeys.THEMES_PATH_CacheKey, currentThemeName, PluginLog.SystemName + "/" + file);
+        return await slug.GetAsync(cacheKey, () => {
+            var _fileProvider = EngineContext.Current.Resolve<Nop.Core.Infrastructure.INopFileProvider>();
+            
+            var currentViewPath = PluginLog.Folder + "Themes/" + currentThemeName + "/Content/" + file;
+            if (!_fileProvider.FileExists(_fileProvider.MapPath(currentViewPath))) {
+                currentViewPath = PluginLog.Folder + "Content/" + file;
+            }
+            
+            return currentViewPath;
+        });
+    }
+
+}

@@ -1,0 +1,45 @@
+using MelveVo.Plugin.Misc.ProductBundles.Factories;
+using MelveVo.Plugin.Misc.ProductBundles.Logger;
+using MelveVo.Plugin.Misc.ProductBundles.Services;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Nop.Core.Infrastructure;
+using Nop.Services.Logging;
+
+namespace MelveVo.Plugin.Misc.ProductBundles.Infrastructure
+{
+    /// <summary>
+    /// Represents object for the configuring services on application startup
+    /// </summary>
+    public class NopStartup : INopStartup
+    {
+        /// <summary>
+        /// Add and configure any of the middleware
+        /// </summary>
+        /// <param name="services">Collection of service descriptors</param>
+        /// <param name="configuration">Configuration root of the application</param>
+        public void ConfigureServices(IServiceCollection services, IConfiguration configuration)
+        {
+            services.AddScoped<TestDataPlugin>();
+            services.AddScoped(_ => new ZENDATRALogger(true));
+            services.AddScoped<IProductBundleService, ProductBundleService>();
+            services.AddScoped<IMultipackService, MultipackService>();
+            services.AddScoped<IProductBundleModelFactory, ProductBundleModelFactory>();
+            ProductServiceDecoration.Decorate(services);
+        }
+
+        /// <summary>
+        /// Configure the using of added middleware
+        /// </summary>
+        /// <param name="application">Builder for configuring an application's request pipeline</param>
+        public void Configure(IApplicationBuilder application)
+        {
+        }
+
+        /// <summary>
+        /// Gets order of this startup configuration implementation
+        /// </summary>
+        public int Order => 30000;
+    }
+}

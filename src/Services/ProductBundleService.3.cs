@@ -1,0 +1,108 @@
+using System.Net;
+using MelveVo.Plugin.Misc.ProductBundles.Domain;
+using Nop.Core;
+using Nop.Core.Caching;
+using Nop.Core.Domain.Catalog;
+using Nop.Data;
+using Nop.Services.Localization;
+
+namespace MelveVo.Plugin.Misc.ProductBundles.Services;
+
+/// <summary>
+/// Product bundle service
+/// </summary>
+public partial class ProductBundleService : IProductBundleService
+{
+    #region Utilities
+
+    /// <summary>
+    /// Gets all bundles and bundle items, loading them once
+    /// </summary>
+    /// <returns>Cached bundles and bundle items</returns>
+    private async Task<CachedBundles> GetItemsCachedAsync()
+    {
+        if (_cachedBundles != null)
+            return _cachedBundles;
+
+        var bundles = await _productBundleRepository.GetAllAsync(query => query, cache => null);
+        var items = await _productBundleItemRepository.GetAllAsync(query => query, cache => null);
+
+        _cachedBundles = new CachedBundles(bundles, items);
+        return _cachedBundles;
+    }
+
+    #endregion
+
+    #region Methods
+
+    /// <summary>
+    /// Deletes a product bundle
+    /// </summary>
+    /// <param name="bundle">Product bundle</param>
+    public virtual async Task DeleteBundleAsync(ProductBundle bundle)
+    {
+        ArgumentNullException.ThrowIfNull(bundle);
+
+        var items = await _productBundleItemRepository.Table.Where(item => item.ProductBundleId == bundle.Id).ToListAsync();
+        if (items.Any())
+            await _productBundleItemRepository.DeleteAsync(items);
+
+        await _productBundleRepository.DeleteAsync(bundle);
+
+        ClearCache();
+    }
+
+    /// <summary>
+    /// Gets a short description of the bundle items
+    /// </summary>
+    /// <param name="bundle">Product bundle</param>
+    /// <param name="languageId">Language identifier</param>
+    /// <returns>Description</returns>
+    public virtual async Task<string> FormatBundleItemsAsync(ProductBundle bundle, int languageId = 0)
+    {
+        ArgumentNullException.ThrowIfNull(bundle);
+
+        var items = await GetItemsAsync(bundle.Id);
+        if (!items.Any())
+            return string.Empty;
+
+        if (languageId <= 0)
+            languageId = (await _workContext.GetWorkingLanguageAsync()).Id;
+
+        //get products
+        var products = await _productRepository.GetByIdsAsync(items.Select(item => item.ComponentProductId).Distinct().ToList());
+        var productDict = products.ToDictionary(product => product.Id);
+
+        //load resources
+        var wrappedItemTemplate = await _localizationService.GetResourceAsync($"{ProductBundlesDefaults.PublicResourcePrefix}BundleItemFormat", languageId);
+        var itemTemplate = await _localizationService.GetResourceAsync($"{ProductBundlesDefaults.PublicResourcePrefix}BundleItemWithSkuFormat", languageId);
+        var bundleTemplate = await _localizationService.GetResourceAsync($"{ProductBundlesDefaults.PublicResourcePrefix}BundleWrapperFormat", languageId);
+
+        var formattedItems = new List<string>();
+        foreach (var item in items)
+        {
+            //skip item without the product
+            if (!productDict.TryGetValue(item.ComponentProductId, out var product))
+                continue;
+
+            var name = WebUtility.HtmlEncode(await _localizationService.GetLocalizedAsync(product, product => product.Name, languageId));
+            var sku = WebUtility.HtmlEncode(product.Sku ?? string.Empty);
+
+            //try wrapped format
+            if (!string.IsNullOrEmpty(sku))
+            {
+                formattedItems.Add(string.Format(wrappedItemTemplate, item.Quantity, name, sku));
+                continue;
+            }
+
+            formattedItems.Add(string.Format(itemTemplate, item.Quantity, name));
+        }
+
+        //skip empty list
+        if (!formattedItems.Any())
+            return string.Empty;
+
+        return string.Format(bundleTemplate, string.Join(", ", formattedItems));
+    }
+    #endregion
+}

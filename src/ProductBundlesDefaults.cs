@@ -38,6 +38,15 @@ public static class ProductBundlesDefaults
 
     public static int LockTimeoutSeconds => 5;
 
+    public static Nop.Core.Caching.CacheKey ProductBundlesAllCacheKey => new("MelveVo.ProductBundles.all");
+
+    public static class ViewPaths
+    {
+        public static string ControllerPath => "~/Plugins/MelveVo.Misc.ProductBundles/Admin/Views";
+
+        public static string Configure => "Configure";
+    }
+
     public static IList<string> ProductPageWidgetZones =>
     [
         Nop.Web.Framework.Infrastructure.PublicWidgetZones.ProductDetailsTop,

@@ -1,6 +1,7 @@
 using MelveVo.Plugin.Misc.ProductBundles.Domain;
 using MelveVo.Plugin.Misc.ProductBundles.Logger;
 using MelveVo.Plugin.Misc.ProductBundles.Services;
+using Nop.Core;
 using Nop.Core.Configuration;
 using Nop.Core.Domain.Cms;
 using Nop.Core.Domain.ScheduleTasks;
@@ -90,7 +91,7 @@ public class ProductBundlesPlugin : BasePlugin, IMiscPlugin, IWidgetPlugin
         await _settingService.SaveSettingAsync(new ProductBundlesSettings
         {
             Enabled = true,
-            DefaultPriceModeId = (int)PriceMode.GroupedProducts,
+            DefaultPriceModeId = (int)ProductBundlePriceMode.Automatic,
             DefaultDiscountPercent = 0m,
             DefaultSetOldPriceToSum = true,
             MultipackNamePattern = ProductBundlesDefaults.DefaultMultipackNamePattern,

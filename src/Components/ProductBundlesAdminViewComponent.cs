@@ -49,7 +49,7 @@ public class ProductBundlesAdminViewComponent : NopViewComponent
         if (additionalData is not ProductModel productModel || productModel.Id <= 0)
             return Content("");
 
-        if (!await _permissionService.AuthorizeAsync(StandardPermissions.Catalog.PRODUCTS_VIEW))
+        if (!await _permissionService.AuthorizeAsync(StandardPermission.Catalog.PRODUCTS_VIEW))
             return Content("");
 
         var vendor = await _workContext.GetCurrentVendorAsync();

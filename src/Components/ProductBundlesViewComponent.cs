@@ -106,7 +106,7 @@ public class ProductBundlesViewComponent : NopViewComponent
         if (!model.Items.Any())
             return Content("");
 
-        var viewPath = await ResolveViewPathHelper.GetThemesPathAsync("BundleContents");
+        var viewPath = await ResolveViewPathHelper.GetThemesPathAsync("BundleContents.cshtml");
         return await ViewAsync(viewPath, model);
     }
 }

@@ -425,13 +425,13 @@ public class ProductBundleAdminController : BaseAdminController
                 return ResultJson(false, string.Format(msg, reason));
             }
 
-            var priceModeId = _settings.DefaultPriceModeId != ProductBundleService.PriceModeSum ?
-                ProductBundleService.PriceModeDiscount : ProductBundleService.PriceModeSum;
+            var priceModeId = _settings.DefaultPriceModeId != (int)ProductBundlePriceMode.Fixed ?
+                (int)ProductBundlePriceMode.Automatic : (int)ProductBundlePriceMode.Fixed;
             var bundle = new ProductBundle
             {
                 ProductId = product.Id,
                 PriceModeId = priceModeId,
-                DiscountPercent = priceModeId == ProductBundleService.PriceModeDiscount ? _settings.DefaultDiscountPercent : decimal.Zero,
+                DiscountPercent = priceModeId == (int)ProductBundlePriceMode.Automatic ? _settings.DefaultDiscountPercent : decimal.Zero,
                 SetOldPriceToSum = _settings.DefaultSetOldPriceToSum,
             };
 
@@ -498,8 +498,8 @@ public class ProductBundleAdminController : BaseAdminController
                 return ResultJson(false, msg);
             }
 
-            priceModeId = priceModeId == ProductBundleService.PriceModeSum ?
-                ProductBundleService.PriceModeSum : ProductBundleService.PriceModeDiscount;
+            priceModeId = priceModeId == (int)ProductBundlePriceMode.Fixed ?
+                (int)ProductBundlePriceMode.Fixed : (int)ProductBundlePriceMode.Automatic;
 
             if (!TryParseDiscountPercent(discountPercent, out var percent) ||
                 (percent < 0) || (percent > ProductBundlesDefaults.MaxDiscountPercent))
@@ -509,17 +509,17 @@ public class ProductBundleAdminController : BaseAdminController
                 return ResultJson(false, msg);
             }
 
-            var wasManagingOldPrice = (bundle.PriceModeId == ProductBundleService.PriceModeDiscount) && bundle.SetOldPriceToSum;
+            var wasManagingOldPrice = (bundle.PriceModeId == (int)ProductBundlePriceMode.Automatic) && bundle.SetOldPriceToSum;
 
             bundle.PriceModeId = priceModeId;
-            bundle.DiscountPercent = priceModeId == ProductBundleService.PriceModeDiscount ? percent : decimal.Zero;
+            bundle.DiscountPercent = priceModeId == (int)ProductBundlePriceMode.Automatic ? percent : decimal.Zero;
             bundle.SetOldPriceToSum = setOldPriceToSum;
 
             await _bundleService.UpdateBundleAsync(bundle);
 
             // Turning the old-price management off must release a price this plugin
             // wrote earlier: an edit cycle that only releases is otherwise a no-op.
-            var managesOldPrice = (bundle.PriceModeId == ProductBundleService.PriceModeDiscount) && bundle.SetOldPriceToSum;
+            var managesOldPrice = (bundle.PriceModeId == (int)ProductBundlePriceMode.Automatic) && bundle.SetOldPriceToSum;
             if (wasManagingOldPrice && !managesOldPrice)
             {
                 var released = await _productService.GetProductByIdAsync(productId);

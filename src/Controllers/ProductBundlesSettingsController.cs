@@ -104,8 +104,8 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Controllers
             var wasEnabled = settings.Enabled;
 
             settings.Enabled = model.Enabled;
-            settings.DefaultPriceModeId = model.DefaultPriceModeId != (int)BundlePriceMode.Dynamic
-                ? (int)BundlePriceMode.Fixed : (int)BundlePriceMode.Dynamic;
+            settings.DefaultPriceModeId = model.DefaultPriceModeId != (int)ProductBundlePriceMode.Automatic
+                ? (int)ProductBundlePriceMode.Fixed : (int)ProductBundlePriceMode.Automatic;
             settings.DefaultDiscountPercent = model.DefaultDiscountPercent;
             settings.DefaultSetOldPriceToSum = model.DefaultSetOldPriceToSum;
             settings.MultipackNamePattern = string.IsNullOrWhiteSpace(model.MultipackNamePattern)

@@ -345,7 +345,7 @@ public class ProductBundleModelFactory : IProductBundleModelFactory
                 model.StockText += " (" + string.Format(await GetResourceAsync("Figures.Stock.By"), ComponentLabel(limiting.Name, limiting.Sku));
         }
 
-        model.ComponentsSumText = calculation.PriceIsValid ? await FormatPriceAsync(calculation.ComponentsSum) : "Figures.Unknown";
+        model.ComponentsSumText = calculation.PriceIsValid ? await FormatPriceAsync(calculation.ComponentsSum) : await GetResourceAsync("Figures.Unknown");
 
         if (bundle.PriceModeId == (int)ProductBundlePriceMode.Automatic && calculation.PriceIsValid)
         {
@@ -356,7 +356,7 @@ public class ProductBundleModelFactory : IProductBundleModelFactory
         }
         else
         {
-            model.PriceText = bundleProduct is not null ? await FormatPriceAsync(bundleProduct.Price) : "Figures.Unknown";
+            model.PriceText = bundleProduct is not null ? await FormatPriceAsync(bundleProduct.Price) : await GetResourceAsync("Figures.Unknown");
         }
 
         model.StockQuantity = bundleProduct?.StockQuantity;

@@ -18,7 +18,7 @@ public class ResolveViewPathHelper {
             
             var currentViewPath = "/Themes/" + currentThemeName + "/Views/ProductBundles/" + file;
             if (!_fileProvider.FileExists(_fileProvider.MapPath(currentViewPath))) {
-                currentViewPath = "/Plugins/MelveVo.ProductBundles/Views/" + file;
+                currentViewPath = "/Plugins/MelveVo.Misc.ProductBundles/Views/" + file;
                 if (!_fileProvider.FileExists(_fileProvider.MapPath(currentViewPath))) {
                     currentViewPath = PluginLog.Folder + "Themes/" + currentThemeName + "/Views/" + file;
                     if (!_fileProvider.FileExists(_fileProvider.MapPath(currentViewPath))) {

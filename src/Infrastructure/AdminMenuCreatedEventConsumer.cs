@@ -62,7 +62,7 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Infrastructure
                     SystemName = PluginDefaults.SidebarMenuSystemName,
                     Title = listTitle,
                     PermissionNames = new List<string>(new[] { StandardPermission.Catalog.PRODUCTS_VIEW }),
-                    Url = "/Admin/ProductBundle/List",
+                    Url = "/Admin/ProductBundleAdmin/List",
                     IconClass = "far fa-dot-circle",
                     Visible = true,
                 });
@@ -101,7 +101,7 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Infrastructure
                 listPage.ChildNodes.Add(new AdminMenuItem
                 {
                     Title = listTitle,
-                    Url = "/Admin/ProductBundle/List",
+                    Url = "/Admin/ProductBundleAdmin/List",
                     Visible = true,
                     SystemName = PluginDefaults.SidebarMenuItemSystemName,
                     IconClass = "far fa-circle"
@@ -114,7 +114,7 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Infrastructure
                 listPage.ChildNodes.Add(new AdminMenuItem
                 {
                     Title = await _localizationService.GetResourceAsync("Plugins.Misc.ZENDATRABundles.ProductBundles.ConfigurationTitle"),
-                    Url = "/Admin/ZENDATRABundles/Configure",
+                    Url = "/Admin/ProductBundlesSettings/Configure",
                     Visible = true,
                     SystemName = PluginDefaults.SidebarMenuSettingsSystemName,
                     IconClass = "far fa-circle"

@@ -17,7 +17,7 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Services;
 /// <see cref="ProductBundle"/> aggregates and their
 /// <see cref="ProductBundleItem"/> children.
 /// </summary>
-public interface IProductBundleService
+public partial interface IProductBundleService
 {
     #region Read
 
@@ -64,9 +64,9 @@ public interface IProductBundleService
     Task<bool> RecalculateAsync(ProductBundle bundle, Product productInstance = null, bool isNewBundle = false);
     Task<int> RecalculateByProductIdsAsync(ICollection<int> productIds, Product updatedInstance = null);
     /// <summary>
-    /// The result is a named tuple, so one call reports both the updated and errors counts.
+    /// The result is a named tuple, so one call reports both the checked and updated counts.
     /// </summary>
-    Task<(int updated, int errors)> RecalculateAllAsync();
+    Task<(int processedCount, int updatedCount)> RecalculateAllAsync();
 
     #endregion
 

@@ -4,7 +4,7 @@ using Nop.Core;
 
 namespace MelveVo.Plugin.Misc.ProductBundles.Services;
 
-public interface IProductBundleService
+public partial interface IProductBundleService
 {
     #region Common
 

@@ -7,7 +7,6 @@ using Nop.Data;
 using Nop.Services.Catalog;
 using Nop.Services.Localization;
 using Nop.Services.Orders;
-using Nop.Services.Seo;
 using Nop.Services.Stores;
 using MelveVo.Plugin.Misc.ProductBundles.Domain;
 
@@ -16,22 +15,7 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Services;
 /// <summary>
 /// Core product bundle service — CRUD for bundles and bundle items
 /// </summary>
-public partial class ProductBundleService(
-    ICategoryService categoryService,
-    ILocalizationService localizationService,
-    IPriceCalculationService priceCalculationService,
-    IProductAttributeService productAttributeService,
-    IProductAttributeParser productAttributeParser,
-    IProductAttributeFormatter productAttributeFormatter,
-    IProductService productService,
-    IRepository<Product> productRepository,
-    IRepository<ProductAttributeCombination> productAttributeCombinationRepository,
-    IRepository<ProductBundle> productBundleRepository,
-    IRepository<ProductBundleItem> productBundleItemRepository,
-    IUrlRecordService urlRecordService,
-    IWorkContext? workContext = null,
-    IShoppingCartService? shoppingCartService = null,
-    IStaticCacheManager? cacheManager = null) : IProductBundleService
+public partial class ProductBundleService : IProductBundleService
 {
     #region Nested classes
 
@@ -77,77 +61,6 @@ public partial class ProductBundleService(
 
     #endregion
 
-    #region Bundle CRUD
-
-    /// <summary>
-    /// Gets bundle for product by bundle id; returns null if not created
-    /// </summary>
-    /// <param name="productBundleId">Bundle ID</param>
-    /// <returns>A task that represents the asynchronous operation</returns>
-    public virtual async Task<ProductBundle?> GetBundleByIdAsync(int productBundleId)
-    {
-        if (productBundleId <= 0)
-            return null;
-
-        return await productBundleRepository.GetByIdAsync(productBundleId);
-    }
-
-    /// <summary>
-    /// Gets bundle for product by product id; returns null if not created
-    /// </summary>
-    /// <param name="productId">Product ID</param>
-    /// <returns>A task that represents the asynchronous operation</returns>
-    public virtual async Task<ProductBundle?> GetBundleByProductIdAsync(int productId)
-    {
-        if (productId <= 0)
-            return null;
-
-        return await productBundleRepository.Table
-            .Where(bundle => bundle.ProductId == productId)
-            .FirstOrDefaultAsync();
-    }
-
-    /// <summary>
-    /// Inserts a product bundle
-    /// </summary>
-    /// <param name="bundle">Product bundle</param>
-    /// <returns>A task that represents the asynchronous operation</returns>
-    public virtual async Task InsertBundleAsync(ProductBundle bundle)
-    {
-        if (bundle is null)
-            throw new ArgumentNullException(nameof(bundle));
-
-        await productBundleRepository.InsertAsync(bundle);
-    }
-
-    /// <summary>
-    /// Updates a product bundle
-    /// </summary>
-    /// <param name="bundle">Product bundle</param>
-    /// <returns>A task that represents the asynchronous operation</returns>
-    public virtual async Task UpdateBundleAsync(ProductBundle bundle)
-    {
-        if (bundle is null)
-            throw new ArgumentNullException(nameof(bundle));
-
-        await productBundleRepository.UpdateAsync(bundle);
-    }
-
-    /// <summary>
-    /// Deletes a product bundle
-    /// </summary>
-    /// <param name="bundle">Product bundle</param>
-    /// <returns>A task that represents the asynchronous operation</returns>
-    public virtual async Task DeleteBundleAsync(ProductBundle bundle)
-    {
-        if (bundle is null)
-            throw new ArgumentNullException(nameof(bundle));
-
-        await productBundleRepository.DeleteAsync(bundle, false);
-    }
-
-    #endregion
-
     #region Bundle item CRUD
 
     /// <summary>
@@ -160,7 +73,7 @@ public partial class ProductBundleService(
         if (productBundleItemId <= 0)
             return null;
 
-        return await productBundleItemRepository.GetByIdAsync(productBundleItemId);
+        return await _productBundleItemRepository.GetByIdAsync(productBundleItemId);
     }
 
     /// <summary>
@@ -171,7 +84,7 @@ public partial class ProductBundleService(
     /// <returns>Product bundle items list</returns>
     public async Task<IList<ProductBundleItem>> GetProductBundleItemsAsync(int? productBundleId = null, bool showHidden = false)
     {
-        return await productBundleItemRepository.GetAllAsync(query =>
+        return await _productBundleItemRepository.GetAllAsync(query =>
         {
             return query.OrderBy(item => item.Id);
         });
@@ -191,7 +104,7 @@ public partial class ProductBundleService(
         if (distinctIds is null || distinctIds.Count == 0)
             return new Dictionary<int, IList<ProductBundleItem>>();
 
-        var items = await productBundleItemRepository.Table
+        var items = await _productBundleItemRepository.Table
             .Where(item => distinctIds.Contains(item.ProductBundleId))
             .OrderBy(item => item.DisplayOrder)
             .ThenBy(item => item.Id)
@@ -211,7 +124,7 @@ public partial class ProductBundleService(
         if (productBundleItem is null)
             throw new ArgumentNullException(nameof(productBundleItem));
 
-        await productBundleItemRepository.InsertAsync(productBundleItem);
+        await _productBundleItemRepository.InsertAsync(productBundleItem);
     }
 
     /// <summary>
@@ -224,7 +137,7 @@ public partial class ProductBundleService(
         if (productBundleItem is null)
             throw new ArgumentNullException(nameof(productBundleItem));
 
-        await productBundleItemRepository.UpdateAsync(productBundleItem);
+        await _productBundleItemRepository.UpdateAsync(productBundleItem);
     }
 
     /// <summary>
@@ -237,7 +150,7 @@ public partial class ProductBundleService(
         if (productBundleItem is null)
             throw new ArgumentNullException(nameof(productBundleItem));
 
-        await productBundleItemRepository.DeleteAsync(productBundleItem, false);
+        await _productBundleItemRepository.DeleteAsync(productBundleItem, false);
     }
 
     #endregion
@@ -347,9 +260,9 @@ public partial class ProductBundleService(
         {
             var discount = Math.Min(Math.Max(bundle.DiscountPercent, decimal.Zero), ProductBundlesDefaults.MaxDiscountPercent);
 
-            calculation.ComponentsSum = await priceCalculationService.RoundPriceAsync(summaryPrice);
+            calculation.ComponentsSum = await _priceCalculationService.RoundPriceAsync(summaryPrice);
 
-            calculation.Price = await priceCalculationService.RoundPriceAsync(summaryPrice * (decimal.One - discount / 100));
+            calculation.Price = await _priceCalculationService.RoundPriceAsync(summaryPrice * (decimal.One - discount / 100));
             calculation.OldPrice = bundle.SetOldPriceToSum && discount > decimal.Zero && calculation.ComponentsSum > calculation.Price
                 ? calculation.ComponentsSum
                 : decimal.Zero;

@@ -13,44 +13,7 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Services;
 /// </summary>
 public partial class ProductBundleService : IProductBundleService
 {
-    #region Utilities
-
-    /// <summary>
-    /// Gets all bundles and bundle items, loading them once
-    /// </summary>
-    /// <returns>Cached bundles and bundle items</returns>
-    private async Task<CachedBundles> GetItemsCachedAsync()
-    {
-        if (_cachedBundles != null)
-            return _cachedBundles;
-
-        var bundles = await _productBundleRepository.GetAllAsync(query => query, cache => null);
-        var items = await _productBundleItemRepository.GetAllAsync(query => query, cache => null);
-
-        _cachedBundles = new CachedBundles(bundles, items);
-        return _cachedBundles;
-    }
-
-    #endregion
-
     #region Methods
-
-    /// <summary>
-    /// Deletes a product bundle
-    /// </summary>
-    /// <param name="bundle">Product bundle</param>
-    public virtual async Task DeleteBundleAsync(ProductBundle bundle)
-    {
-        ArgumentNullException.ThrowIfNull(bundle);
-
-        var items = await _productBundleItemRepository.Table.Where(item => item.ProductBundleId == bundle.Id).ToListAsync();
-        if (items.Any())
-            await _productBundleItemRepository.DeleteAsync(items);
-
-        await _productBundleRepository.DeleteAsync(bundle);
-
-        ClearCache();
-    }
 
     /// <summary>
     /// Gets a short description of the bundle items

@@ -73,9 +73,9 @@ public partial class ProductBundleService : IProductBundleService
 
     private async Task LogAsync(string message)
     {
-        if (!_config.showDebugInfo)
+        if (!_settings.showDebugInfo)
             return;
 
-        await _logger.LogMessageAsync(message);
+        await _zendatraLogger.LogMessageAsync(message);
     }
 }

@@ -10,13 +10,13 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Services;
 
 public partial class ProductBundleService : IProductBundleService
 {
-    public async Task<(int processedCount, int updatedCount)> RecalculateAllFixedPriceBundlesAsync()
+    public virtual async Task<(int processedCount, int updatedCount)> RecalculateAllAsync()
     {
-        var bundles = await productBundleRepository.Table.OrderBy(bundle => bundle.Id).ToListAsync();
+        var bundles = await _productBundleRepository.Table.OrderBy(bundle => bundle.Id).ToListAsync();
         if (!bundles.Any())
             return (0, 0);
 
-        var bundleItems = await productBundleItemRepository.Table.ToListAsync();
+        var bundleItems = await _productBundleItemRepository.Table.ToListAsync();
         var itemsByBundleId = bundleItems
             .GroupBy(item => item.ProductBundleId)
             .ToDictionary(group => group.Key, group => (IList<ProductBundleItem>)group.OrderBy(item => item.DisplayOrder).ThenBy(item => item.Id).ToList());
@@ -24,7 +24,7 @@ public partial class ProductBundleService : IProductBundleService
         var productIds = bundles.Select(bundle => bundle.ProductId)
             .Concat(bundleItems.Select(item => item.ComponentProductId));
 
-        var snapshots = await BuildComponentSnapshotsAsync(productIds);
+        var snapshots = await LoadProductSnapshotsAsync(productIds);
         var processedCount = 0;
         var updatedCount = 0;
 
@@ -37,23 +37,23 @@ public partial class ProductBundleService : IProductBundleService
                 if (!snapshots.TryGetValue(bundle.ProductId, out var parent) || parent.Deleted)
                 {
                     await DeleteBundleAsync(bundle);
-                    await logger.InformationAsync($"Fixed bundle {bundle.Id} cleared for product id {bundle.ProductId} because product is missing or deleted.");
+                    await _logger.InformationAsync($"Fixed bundle {bundle.Id} cleared for product id {bundle.ProductId} because product is missing or deleted.");
                     continue;
                 }
 
                 if (!itemsByBundleId.TryGetValue(bundle.Id, out var items))
                     items = new List<ProductBundleItem>();
 
-                var calculation = await CalculateBundleAsync(bundle, items, snapshots);
-                if (!ApplyCalculationToBundle(bundle, parent, calculation))
+                var calculation = await CalculateBundleAsync(items, snapshots, bundle);
+                if (!NeedsUpdate(bundle, parent, calculation))
                     continue;
 
-                if (await UpdateBundleAsync(bundle, null, false, items))
+                if (await RecalculateProductStockAsync(bundle, items, null, false))
                     updatedCount++;
             }
             catch (Exception ex)
             {
-                await logger.ErrorAsync($"Fixed bundle recalc failed for bundle id {bundle.Id} parent product {bundle.ProductId}: {ex.Message}", ex);
+                await _logger.ErrorAsync($"Fixed bundle recalc failed for bundle id {bundle.Id} parent product {bundle.ProductId}: {ex.Message}", ex);
             }
         }
 

@@ -34,7 +34,7 @@ public partial class ProductBundleService : IProductBundleService
         if (BundleRecalculationContext.Current?.IsWriting(bundle.ProductId) == true)
             return false;
 
-        var gate = _recalculationGates.GetOrAdd(bundle.Id, _ => new SemaphoreSlim(1, 1));
+        var gate = _gates.GetOrAdd(bundle.Id, _ => new SemaphoreSlim(1, 1));
 
         // A timed-out wait goes on without the gate, so Release only runs when the gate was acquired.
         var acquired = await gate.WaitAsync(TimeSpan.FromSeconds(ProductBundlesDefaults.LockTimeoutSeconds));
@@ -43,7 +43,7 @@ public partial class ProductBundleService : IProductBundleService
         {
             var calculation = items is null
                 ? await CalculateAsync(bundle)
-                : await CalculateAsync(bundle, items, await GetComponentSnapshotAsync(items.Select(item => item.ComponentProductId)));
+                : await CalculateBundleAsync(items, await LoadProductSnapshotsAsync(items.Select(item => item.ComponentProductId)), bundle);
 
             var product = productInstance ?? await _productRepository.GetByIdAsync(bundle.ProductId);
 
@@ -92,7 +92,7 @@ public partial class ProductBundleService : IProductBundleService
             }
 
             // Price is recalculated on every stock recalc, keeping it in step with the components.
-            if (bundle.PriceModeId == (int)ProductBundlePriceMode.Predefined && calculation.PriceIsValid)
+            if (bundle.PriceModeId == (int)ProductBundlePriceMode.Automatic && calculation.PriceIsValid)
             {
                 if (decimal.Round(product.Price, 4) != calculation.Price)
                 {
@@ -173,7 +173,7 @@ public partial class ProductBundleService : IProductBundleService
                     product.StockQuantity - previousStock,
                     product.StockQuantity,
                     product.WarehouseId,
-                    await GetResourceAsync("Plugins.MelveVo.ProductBundles.Info.BundleRestock"));
+                    await _localizationService.GetResourceAsync("Plugins.MelveVo.ProductBundles.Info.BundleRestock"));
             }
 
             // The bundle came back in stock: tell its subscribers.
@@ -205,7 +205,7 @@ public partial class ProductBundleService : IProductBundleService
                 && product.ManageInventoryMethod == ManageInventoryMethod.ManageStock
                 && product.StockQuantity < product.NotifyAdminForQuantityBelow)
             {
-                await NotifyAdmins(product);
+                await SendQuantityBelowNotificationsAsync(product);
             }
 
             await LogAsync(

@@ -25,7 +25,7 @@ public partial class ProductBundleService : IProductBundleService
     }
     public async Task<ProductBundle> GetProductBundleByIdAsync(int productBundleId)
     {
-        var productBundle = await _productBundleRepository.GetByIdAsync(productBundleId, cache => cache.PrepareKey(productBundleId));
+        var productBundle = await _productBundleRepository.GetByIdAsync(productBundleId, cache => default);
         return productBundle;
     }
     public async Task<IList<ProductBundle>> GetAllProductBundleAsync()
@@ -76,23 +76,15 @@ public partial class ProductBundleService : IProductBundleService
     }
     public async Task<ProductBundleItem> GetProductBundleItemByIdAsync(int productBundleId, int productId)
     {
-        var productBundleItem = await _productBundleItemRepository.Table.Where(x => x.ProductBundleId == productBundleId && x.ProductId == productId).FirstOrDefaultAsync();
+        var productBundleItem = await _productBundleItemRepository.Table.Where(x => x.ProductBundleId == productBundleId && x.ComponentProductId == productId).FirstOrDefaultAsync();
         return productBundleItem;
     }
 
-    public async Task InsertProductBundleItemAsync(ProductBundleItem productBundleItem)
-    {
-        await _productBundleItemRepository.InsertAsync(productBundleItem);
-    }
-    public async Task UpdateProductBundleItemAsync(ProductBundleItem productBundleItem)
-    {
-        await _productBundleItemRepository.UpdateAsync(productBundleItem);
-    }
 
     public async Task<IList<ProductBundleItem>> GetProductBundleItemsByProductBundleIdAsync(int productBundleId)
     {
         var query = from u in _productBundleItemRepository.Table
-                    orderby u.ProductId
+                    orderby u.ComponentProductId
                     where u.ProductBundleId == productBundleId
                     select u;
 
@@ -111,16 +103,12 @@ public partial class ProductBundleService : IProductBundleService
             await _productBundleRepository.DeleteAsync(productBundle);
         }
     }
-    public async Task DeleteProductBundleItemAsync(ProductBundleItem productBundleItem)
-    {
-        await _productBundleItemRepository.DeleteAsync(productBundleItem);
-    }
 
     public async Task<IList<Product>> GetProductsInBundle(int productId)
     {
         var query = from pbi in _productBundleItemRepository.Table
                     join product in _productRepository.Table on pbi.ProductBundleId equals product.Id
-                    where pbi.ProductId == productId && !product.Deleted
+                    where pbi.ComponentProductId == productId && !product.Deleted
                     select product;
 
         return await query.ToListAsync();
@@ -131,7 +119,7 @@ public partial class ProductBundleService : IProductBundleService
         try
         {
             var workflowMessageService = EngineContext.Current.Resolve<IWorkflowMessageService>();
-            var languageId = _adminSiteSettings.DefaultAdminLanguageId;
+            var languageId = _localizationSettings.DefaultAdminLanguageId;
             await workflowMessageService.SendQuantityBelowStoreOwnerNotificationAsync(product, languageId);
 
             if (product.VendorId == 0)

@@ -13,9 +13,9 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Services;
 public partial class ProductBundleService : IProductBundleService
 {
     // Loads the bundle data; failures are logged and yield null
-    private async Task<BundleData> TryLoadDataAsync()
+    private async Task<LookupSnapshot> TryLoadDataAsync()
     {
-        BundleData result;
+        LookupSnapshot result;
 
         try
         {
@@ -23,8 +23,8 @@ public partial class ProductBundleService : IProductBundleService
         }
         catch (Exception ex)
         {
-            await WriteLogAsync("" + ex.Message);
-            if (!IsIgnorableException(ex))
+            await LogAsync("" + ex.Message);
+            if (!IsNoSuchTableException(ex))
             {
                 try
                 {
@@ -39,5 +39,25 @@ public partial class ProductBundleService : IProductBundleService
         }
         
         return result;
+    }
+
+    // Loads every bundle and bundle item into the lookup the service reads from
+    private async Task<LookupSnapshot> LoadDataAsync()
+    {
+        var lookup = new BundleLookup(await _productBundleRepository.GetAllAsync(query => query),
+            await _productBundleItemRepository.GetAllAsync(query => query));
+
+        return new LookupSnapshot(lookup.Bundles, lookup.BundlesById, lookup.BundlesByProductId,
+            lookup.ItemsById, lookup.ItemsByBundleId, lookup.BundleIdsByComponentProductId);
+    }
+
+    private sealed partial class BundleLookup
+    {
+        private readonly IList<ProductBundle> tm;
+        private readonly Dictionary<int, ProductBundle> tn;
+        private readonly Dictionary<int, ProductBundle> to;
+        private readonly Dictionary<int, ProductBundleItem> tp;
+        private readonly Dictionary<int, IList<ProductBundleItem>> tq;
+        private readonly Dictionary<int, IList<int>> tr;
     }
 }

@@ -25,13 +25,15 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Services
         private readonly IPriceCalculationService _priceCalculationService;
         private readonly IProductService _productService;
         private readonly IRepository<Product> _productRepository;
-        private readonly IRepository<ProductBundle> _bundleRepository;
-        private readonly IRepository<ProductBundleItem> _itemRepository;
+        private readonly IRepository<ProductBundle> _productBundleRepository;
+        private readonly IRepository<ProductBundleItem> _productBundleItemRepository;
         private readonly IRepository<ProductWarehouseInventory> _productWarehouseInventoryRepository;
         private readonly IWorkContext _workContext;
         private readonly ProductBundlesSettings _settings;
 
         private LookupSnapshot _snapshot;
+
+        private SemaphoreSlim Gate { get; } = new(1, 1);
 
         private static readonly ConcurrentDictionary<int, SemaphoreSlim> _gates =
             new ConcurrentDictionary<int, SemaphoreSlim>();
@@ -61,8 +63,8 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Services
             _priceCalculationService = priceCalculationService;
             _productService = productService;
             _productRepository = productRepository;
-            _bundleRepository = bundleRepository;
-            _itemRepository = itemRepository;
+            _productBundleRepository = bundleRepository;
+            _productBundleItemRepository = itemRepository;
             _productWarehouseInventoryRepository = productWarehouseInventoryRepository;
             _workContext = workContext;
             _settings = settings;
@@ -103,7 +105,7 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Services
 
             try
             {
-                _snapshot ??= await BuildSnapshotAsync();
+                _snapshot ??= await TryLoadDataAsync();
 
                 return _snapshot;
             }
@@ -124,7 +126,7 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Services
 
             try
             {
-                _snapshot ??= await BuildProductByProductLookupOnlyAsync();
+                _snapshot ??= await TryLoadDataAsync();
 
                 return _snapshot;
             }
@@ -156,179 +158,6 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Services
             _snapshot = null;
         }
 
-        private async Task<Dictionary<int, ComponentSnapshot>> BuildComponentSnapshotsAsync(
-            IEnumerable<int> productIds)
-        {
-            var ids = productIds.Distinct().ToArray();
-
-            var snapshots = new Dictionary<int, ComponentSnapshot>(ids.Length);
-
-            foreach (var productId in ids)
-            {
-                var product = await _productService.GetProductByIdAsync(productId);
-
-                if (product is null || product.Deleted)
-                    continue;
-
-                var inventories = await _productService.GetAllProductWarehouseInventoryRecordsAsync(productId);
-
-                var inventoryCount = inventories.Count;
-
-                snapshots[productId] = new ComponentSnapshot(
-                    ProductId: product.Id,
-                    ProductName: product.Name,
-                    ManageInventoryMethodId: (int)product.ManageInventoryMethod,
-                    UseMultipleWarehouses: product.UseMultipleWarehouses,
-                    StockQuantity: product.StockQuantity,
-                    HasActiveInventory: inventories.Any(r => r.StockQuantity > 0),
-
-                    MultipleWarehousesDescription:
-                        inventoryCount == 1
-                            ? null
-                            : $"{inventoryCount} inventory rows",
-
-                    DownloadableMessage:
-                        product.IsDownload
-                            ? "Contains downloadable product"
-                            : null,
-
-                    PriceEligible: product.ProductType == ProductType.SimpleProduct,
-                    HasValidPriceSource: true,
-
-                    Price:
-                        product.ProductType == ProductType.GroupedProduct
-                            ? product.OldPrice
-                            : product.Price,
-
-                    OldPrice: product.OldPrice);
-            }
-
-            return snapshots;
-        }
-
-        private async Task<BundleCalculation> CalculateCoreAsync(
-            ProductBundle bundle,
-            IList<ProductBundleItem> items,
-            IDictionary<int, ComponentSnapshot> snapshots)
-        {
-            var blockingMessages = new List<string>();
-            var warnings = new List<string>();
-
-            var itemContributions = new Dictionary<int, decimal>();
-
-            decimal? stockLimit = null;
-
-            var allComponentsPriceEligible = items.Count > 0;
-
-            var priceSum = 0m;
-            var oldPriceSum = 0m;
-
-            foreach (var item in items)
-            {
-                if (!snapshots.TryGetValue(item.ComponentProductId, out var snapshot))
-                {
-                    var message = await GetLocalizedMessageAsync(
-                        "absent-component",
-                        null);
-
-                    if (_settings.EnableStrictValidation)
-                    {
-                        blockingMessages.Add($"{item.Id}:{message}");
-                    }
-                    else
-                    {
-                        warnings.Add(
-                            $"{item.Id}:{string.Format(
-                                await GetLocalizedMessageAsync("component-removed-warning", null),
-                                item.ComponentProductId)}");
-                    }
-
-                    continue;
-                }
-
-                var availableQuantity =
-                    snapshot.ManageInventoryMethodId == 1
-                        ? snapshot.StockQuantity
-                        : int.MaxValue;
-
-                stockLimit = stockLimit is null
-                    ? availableQuantity
-                    : Math.Min(stockLimit.Value, availableQuantity);
-
-                if (snapshot.UseMultipleWarehouses)
-                {
-                    warnings.Add(
-                        $"{snapshot.ProductId}:{(snapshot.MultipleWarehousesDescription is null ? snapshot.ProductName : $"{snapshot.ProductName}: {snapshot.MultipleWarehousesDescription}")}");
-                }
-
-                if (snapshot.DownloadableMessage is not null)
-                {
-                    var localized = await GetLocalizedMessageAsync(
-                        snapshot.DownloadableMessage,
-                        null);
-
-                    if (_settings.EnableStrictValidation)
-                    {
-                        blockingMessages.Add($"{snapshot.ProductId}:{snapshot.ProductName}: {localized}");
-                    }
-                    else
-                    {
-                        warnings.Add($"{snapshot.ProductId}:{snapshot.ProductName}: {localized}");
-                    }
-                }
-
-                if (snapshot.PriceEligible && snapshot.HasValidPriceSource)
-                {
-                    var contribution = Math.Round(snapshot.Price * item.Quantity, 4);
-
-                    itemContributions[item.Id] = contribution;
-
-                    priceSum += contribution;
-
-                    oldPriceSum += Math.Round(snapshot.OldPrice * item.Quantity, 4);
-                }
-                else
-                {
-                    allComponentsPriceEligible = false;
-                }
-            }
-
-            var hasStockLimit = stockLimit.HasValue;
-
-            var stock = (int)Math.Floor(stockLimit ?? 0m);
-
-            var priceIsValid =
-                bundle.PriceMode == PriceMode.Calculated &&
-                allComponentsPriceEligible;
-
-            return new BundleCalculation(
-                AllValid: blockingMessages.Count == 0,
-
-                BlockingMessages: blockingMessages
-                    .Distinct()
-                    .ToArray(),
-
-                DisplayMessages: blockingMessages
-                    .Concat(warnings)
-                    .Distinct()
-                    .ToArray(),
-
-                ItemContributions: itemContributions,
-
-                HasStockLimit: hasStockLimit,
-                Stock: hasStockLimit
-                    ? Math.Clamp(stock, 0, 100000)
-                    : 0,
-
-                PriceIsValid: priceIsValid,
-
-                Price: Math.Round(priceSum, 4),
-
-                OldPrice: priceIsValid && priceSum > 0
-                    ? Math.Round(priceSum, 4)
-                    : Math.Round(oldPriceSum, 4));
-        }
-
         private static bool NeedsUpdate(
             ProductBundle bundle,
             ComponentSnapshot snapshot,
@@ -351,7 +180,7 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Services
                 return true;
             }
 
-            if (bundle.PriceMode == PriceMode.Calculated &&
+            if (bundle.PriceModeId == (int)ProductBundlePriceMode.Automatic &&
                 calculation.PriceIsValid)
             {
                 if (Math.Round(snapshot.Price, 4) != calculation.Price)
@@ -487,7 +316,7 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Services
             int pageSize)
         {
             var query =
-                from bundle in _bundleRepository.Table
+                from bundle in _productBundleRepository.Table
                 join product in _productRepository.Table
                     on bundle.ProductId equals product.Id
                 where !product.Deleted
@@ -526,7 +355,7 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Services
 
             bundle.UpdatedOnUtc = now;
 
-            await _bundleRepository.InsertAsync(
+            await _productBundleRepository.InsertAsync(
                 bundle,
                 publishEvent: true);
 
@@ -539,7 +368,7 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Services
 
             bundle.UpdatedOnUtc = DateTime.UtcNow;
 
-            await _bundleRepository.UpdateAsync(
+            await _productBundleRepository.UpdateAsync(
                 bundle,
                 publishEvent: true);
 
@@ -553,11 +382,11 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Services
 
             var items = await GetItemsAsync(bundle.Id);
 
-            await _itemRepository.DeleteAsync(
+            await _productBundleItemRepository.DeleteAsync(
                 items,
                 publishEvent: false);
 
-            await _bundleRepository.DeleteAsync(
+            await _productBundleRepository.DeleteAsync(
                 bundle,
                 publishEvent: true);
 
@@ -568,7 +397,7 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Services
         {
             ArgumentNullException.ThrowIfNull(item);
 
-            await _itemRepository.InsertAsync(
+            await _productBundleItemRepository.InsertAsync(
                 item,
                 publishEvent: true);
 
@@ -579,7 +408,7 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Services
         {
             ArgumentNullException.ThrowIfNull(item);
 
-            await _itemRepository.UpdateAsync(
+            await _productBundleItemRepository.UpdateAsync(
                 item,
                 publishEvent: true);
 
@@ -590,7 +419,7 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Services
         {
             ArgumentNullException.ThrowIfNull(item);
 
-            await _itemRepository.DeleteAsync(
+            await _productBundleItemRepository.DeleteAsync(
                 item,
                 publishEvent: true);
 
@@ -659,35 +488,21 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Services
 
             var items = await GetItemsAsync(bundle.Id);
 
-            var snapshots = await BuildComponentSnapshotsAsync(
+            var snapshots = await LoadProductSnapshotsAsync(
                 items.Select(item => item.ComponentProductId));
 
-            return await CalculateCoreAsync(
-                bundle,
-                items,
-                snapshots);
+            return await CalculateBundleAsync(items, snapshots, bundle);
         }
 
         public virtual Task<bool> RecalculateAsync(
             ProductBundle bundle,
             Product productInstance = null,
             bool isNewBundle = false) =>
-            RecalculateAsync(
+            RecalculateProductStockAsync(
                 bundle,
+                null,
                 productInstance,
-                isNewBundle,
-                null);
-
-        private async Task PublishCatalogEventsAsync(Product product)
-        {
-            var eventPublisher =
-                EngineContext.Current.Resolve<IEventPublisher>();
-
-            using var requestScope =
-                new ProductChangeEventSuppressionScope();
-
-            await eventPublisher.EntityUpdatedAsync(product);
-        }
+                isNewBundle);
 
         public virtual async Task<int> RecalculateByProductIdsAsync(
             ICollection<int> productIds,
@@ -773,199 +588,11 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Services
             return changed;
         }
 
-        public virtual async Task<(int Total, int Updated)> RecalculateAllAsync()
-        {
-            var gate = Gate;
-
-            await gate.WaitAsync();
-
-            try
-            {
-                var snapshot = await EnsureSnapshotAsync();
-
-                var items = snapshot.AllBundles;
-
-                var updated = 0;
-
-                foreach (var bundle in items)
-                {
-                    try
-                    {
-                        if (await RecalculateAsync(bundle))
-                            updated++;
-                    }
-                    catch (Exception exception)
-                    {
-                        await _logger.ErrorAsync(
-                            $"Bundle {bundle.Id} recalculation failed: {exception.Message}",
-                            exception);
-                    }
-                }
-
-                return (items.Count, updated);
-            }
-            finally
-            {
-                gate.Release();
-            }
-        }
-
-        private async Task<bool> RecalculateAsync(
-            ProductBundle bundle,
-            Product productInstance,
-            bool isNewBundle,
-            IList<ProductBundleItem> items)
-        {
-            if (bundle is null)
-                throw new ArgumentNullException(nameof(bundle));
-
-            items ??= await GetItemsAsync(bundle.Id);
-
-            var snapshots = await BuildComponentSnapshotsAsync(
-                items.Select(item => item.ComponentProductId));
-
-            var calculation = await CalculateCoreAsync(
-                bundle,
-                items,
-                snapshots);
-
-            var product =
-                productInstance is not null &&
-                productInstance.Id == bundle.ProductId
-                    ? productInstance
-                    : isNewBundle
-                        ? await _productService.GetProductByIdAsync(bundle.ProductId)
-                        : await _productRepository.GetByIdAsync(bundle.ProductId, includeDeleted: true);
-
-            if (product is null)
-                return false;
-
-            var previous = new ProductInventorySnapshot(
-                product.ManageInventoryMethod,
-                product.UseMultipleWarehouses,
-                product.StockQuantity,
-                product.MinStockQuantity,
-                product.Price,
-                product.OldPrice,
-                product.DisableBuyButton,
-                product.AvailableStartDateTimeUtc,
-                product.AvailableEndDateTimeUtc);
-
-            var managementMethod =
-                items.Count == 0 && _settings.NoComponentBehavior == 2
-                    ? ManageInventoryMethod.ManageStockByAttributes
-                    : calculation.HasStockLimit
-                        ? ManageInventoryMethod.ManageStock
-                        : ManageInventoryMethod.DontManageStock;
-
-            product.ManageInventoryMethod = managementMethod;
-
-            product.UseMultipleWarehouses = false;
-
-            product.DisableBuyButton =
-                !calculation.AllValid || items.Count == 0;
-
-            if ((items.Count == 0 &&
-                 _settings.NoComponentBehavior == 1) ||
-                !calculation.HasStockLimit)
-            {
-                product.StockQuantity = 1;
-            }
-            else
-            {
-                product.StockQuantity = calculation.Stock;
-            }
-
-            product.MinStockQuantity = 0;
-
-            if (bundle.PriceMode == PriceMode.Calculated &&
-                calculation.PriceIsValid)
-            {
-                product.Price = calculation.Price;
-
-                if (bundle.SetOldPriceToSum)
-                    product.OldPrice = calculation.OldPrice;
-            }
-
-            var utcNow = DateTime.UtcNow;
-
-            product.AvailableEndDateTimeUtc = utcNow;
-
-            if (_settings.RestartProductAvailabilityRangeWhenRecalculating)
-            {
-                product.AvailableStartDateTimeUtc = utcNow;
-            }
-
-            product.UpdatedOnUtc = utcNow;
-
-            try
-            {
-                var isChanged = !ProductSnapshot
-                    .Create(product)
-                    .Equals(previous);
-
-                if (isChanged && !isNewBundle)
-                {
-                    await _productService
-                        .UpdateProductAsync(product);
-
-                    await PublishCatalogEventsAsync(product);
-
-                    foreach (var item in items)
-                    {
-                        if (!snapshots.TryGetValue(
-                                item.ComponentProductId,
-                                out var component) ||
-                            !calculation.ItemContributions.TryGetValue(
-                                item.Id,
-                                out var contribution))
-                        {
-                            continue;
-                        }
-
-                        var itemUpdated =
-                            item.LastBundlePrice != contribution ||
-                            item.LastComponentPrice != component.Price ||
-                            item.LastComponentStockQuantity !=
-                            component.StockQuantity ||
-                            item.LastCalculationOn == default;
-
-                        item.LastComponentPrice = component.Price;
-
-                        item.LastComponentStockQuantity =
-                            component.UseMultipleWarehouses
-                                ? int.MaxValue
-                                : component.StockQuantity;
-
-                        item.LastBundlePrice = contribution;
-                        item.LastCalculationOn = utcNow;
-
-                        if (itemUpdated)
-                        {
-                            await _itemRepository.UpdateAsync(
-                                item,
-                                publishEvent: true);
-                        }
-                    }
-                }
-            }
-            catch (Exception exception)
-                when (IsNoSuchTableException(exception))
-            {
-                // Expected while plugin installation/migration is still creating tables.
-            }
-
-            return !ProductSnapshot
-                .Create(product)
-                .Equals(previous);
-        }
-
         public virtual async Task<string> FormatContentsAsync(
             ProductBundle bundle,
             int languageId)
         {
-            if (bundle is null ||
-                bundle.ShowContents == false)
+            if (bundle is null)
             {
                 return string.Empty;
             }

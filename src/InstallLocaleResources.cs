@@ -62,7 +62,7 @@ public static class InstallLocaleResources
             [admin + "CreateMultipack.SkuRequired"] = "The SKU is required.",
             [admin + "CreateMultipack.SkuExists"] = "A product with the SKU {0} already exists.",
             [admin + "CreateMultipack.InvalidDiscountPercent"] = "The discount must be a number from 0 to 99.99.",
-            [admin + "NamePattern"] = "'{0}'",
+            [admin + "NamePattern"] = "'{0}')",
             [pub + "SavingsFormat"] = "You save {0} against buying the items separately.",
             [pub + "BundleItemFormat"] = "{0} × {1} ({2})",
             [pub + "BundleItemWithSkuFormat"] = "{0} × {1}",

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Linq.Expressions;
 using System.Reflection;
+using System.Text.Encodings.Web;
 using System.Text.Json;
 using Nop.Core.Caching;
 using Nop.Core.Configuration;
@@ -32,6 +33,8 @@ public interface ISettingService
 
 public class SettingService : ISettingService
 {
+    private static readonly JsonSerializerOptions _jsonOptions = new() { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
+
     private readonly IRepository<Setting> _settingRepository;
     private readonly IStaticCacheManager _staticCacheManager;
 
@@ -129,7 +132,7 @@ public class SettingService : ISettingService
                 ? null
                 : converter.ConvertFromInvariantString(value);
 
-        return JsonSerializer.Deserialize(value, type);
+        return JsonSerializer.Deserialize(value, type, _jsonOptions);
     }
 
     private static string ConvertToString(object value, Type type)
@@ -140,6 +143,6 @@ public class SettingService : ISettingService
         if (IsPlain(type, out var converter))
             return value is null ? string.Empty : converter.ConvertToInvariantString(value);
 
-        return JsonSerializer.Serialize(value, type);
+        return JsonSerializer.Serialize(value, type, _jsonOptions);
     }
 }

@@ -46,6 +46,7 @@ public static partial class NopStandInServiceCollectionExtensions
         services.AddSingleton<IStaticCacheManager, MemoryCacheManager>();
         services.AddSingleton<INopFileProvider>(new NopFileProvider());
         services.AddScoped<IWebHelper, WebHelper>();
+        services.AddSingleton<Nop.Services.Themes.IThemeContext, Nop.Services.Themes.ThemeContext>();
 
         services.AddNopSettings(typeof(NopStandInServiceCollectionExtensions).Assembly);
 

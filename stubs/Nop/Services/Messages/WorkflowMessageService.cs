@@ -26,7 +26,7 @@ public partial class WorkflowMessageService : IWorkflowMessageService
     {
         ArgumentNullException.ThrowIfNull(product);
 
-        await _logger.InformationAsync($"Quantity below notification to the store owner: product '{product.Name}' (ID {product.Id}) has {product.StockQuantity} in stock.");
+        await _logger.InformationAsync($"Quantity below notification to the store owner: product '{product.Name}' (ID {product.Id}) has less than {product.NotifyAdminForQuantityBelow} in stock.");
 
         return new List<int>();
     }
@@ -37,7 +37,7 @@ public partial class WorkflowMessageService : IWorkflowMessageService
         ArgumentNullException.ThrowIfNull(product);
         ArgumentNullException.ThrowIfNull(vendor);
 
-        await _logger.InformationAsync($"Quantity below notification to vendor '{vendor.Name}' (ID {vendor.Id}): product '{product.Name}' (ID {product.Id}) has {product.StockQuantity} in stock.");
+        await _logger.InformationAsync($"Quantity below notification to vendor '{vendor.Name}' (ID {vendor.Id}): product '{product.Name}' (ID {product.Id}) has less than {product.NotifyAdminForQuantityBelow} in stock.");
 
         return new List<int>();
     }

@@ -16,9 +16,9 @@ public static class ProductBundlesDefaults
 
     public static string HidePanelAttributeName => "hidepanel";
 
-    public static string DefaultMultipackNamePattern => "{0} {1}-Pack";
+    public static string DefaultMultipackNamePattern => "{N} {M}-Pack";
 
-    public static string DefaultMultipackSkuPattern => "{0}-PK{1}";
+    public static string DefaultMultipackSkuPattern => "{SKU}-PK{M}";
 
     public static string DefaultProductPageWidgetZone => Nop.Web.Framework.Infrastructure.PublicWidgetZones.ProductDetailsOverviewBottom;
 

@@ -26,6 +26,13 @@ public sealed class HostFixture : WebApplicationFactory<Program>, IAsyncLifetime
 {
     private static int _counter;
 
+    /// <summary>The licence texts: licence not valid, trial over.</summary>
+    public static readonly string[] LicenceMessages =
+    [
+        "The licence of the Product Bundles plugin is not valid. Bundles can not be edited.",
+        "The trial period of the Product Bundles plugin is over. Bundles can not be edited."
+    ];
+
     public string DatabasePath { get; } = Path.Combine(Path.GetTempPath(), $"product-bundles-tests-{Guid.NewGuid():N}.db");
 
     protected override void ConfigureWebHost(IWebHostBuilder builder)
@@ -36,6 +43,8 @@ public sealed class HostFixture : WebApplicationFactory<Program>, IAsyncLifetime
 
     public async Task InitializeAsync()
     {
+        // the plug-in's assembly is loaded before the host reads plugin.json, so both see one copy of it
+        _ = typeof(ProductBundlesPlugin).Assembly;
         _ = Server;
         // the host runs the installed task once on start: let that run end before the tests change bundles
         await WaitForTaskRunAsync();
@@ -81,6 +90,14 @@ public sealed class HostFixture : WebApplicationFactory<Program>, IAsyncLifetime
         var settings = await settingService.LoadSettingAsync<ProductBundlesSettings>();
         change(settings);
         await settingService.SaveSettingAsync(settings);
+    }
+
+    /// <summary>The notifications kept for the admin, as a host page with the layout shows them.</summary>
+    public static async Task<string> NotificationsAsync(HttpClient client)
+    {
+        var html = await client.GetStringAsync("/Admin/Plugin/List");
+        return string.Join("\n", System.Text.RegularExpressions.Regex.Matches(html, "<p class=\"notification-[a-z]+\"[^>]*>(.*?)</p>")
+            .Select(match => System.Net.WebUtility.HtmlDecode(match.Groups[1].Value)));
     }
 
     public static async Task<JsonElement> PostJsonAsync(HttpClient client, string url, Dictionary<string, string> form)

@@ -56,7 +56,8 @@ public class ZENDATRALogger
         _fileLock.Wait();
         try
         {
-            File.Delete(GetLogFilePath());
+            if (File.Exists(GetLogFilePath()))
+                File.Delete(GetLogFilePath());
         }
         finally
         {

@@ -1,5 +1,6 @@
 // Stand-in of the host's infrastructure schema: settings, languages, locale resources, localized
-// properties, log, schedule tasks and installed plug-ins, and the default language (English, published).
+// properties, log, schedule tasks and installed plug-ins, the default language (English, published) and
+// the host texts the plug-in shows.
 using FluentMigrator;
 using Nop.Core.Domain.Configuration;
 using Nop.Core.Domain.Localization;
@@ -24,31 +25,12 @@ public class InfrastructureSchemaMigration : Migration
         this.CreateTableIfNotExists<ScheduleTask>();
         this.CreateTableIfNotExists<InstalledPlugin>();
 
-        Execute.WithConnection((connection, transaction) =>
-        {
-            var table = NameCompatibilityManager.GetTableName(typeof(Language));
-
-            using var count = connection.CreateCommand();
-            count.Transaction = transaction;
-            count.CommandText = $"SELECT COUNT(*) FROM \"{table}\"";
-            if (Convert.ToInt64(count.ExecuteScalar()) > 0)
-                return;
-
-            using var insert = connection.CreateCommand();
-            insert.Transaction = transaction;
-            insert.CommandText = $"INSERT INTO \"{table}\" (\"Name\", \"LanguageCulture\", \"UniqueSeoCode\", \"Published\", \"DisplayOrder\") " +
-                "VALUES (@name, @culture, @code, @published, @order)";
-            foreach (var (name, value) in new (string, object)[]
-                { ("@name", "English"), ("@culture", "en-US"), ("@code", "en"), ("@published", true), ("@order", 1) })
-            {
-                var parameter = insert.CreateParameter();
-                parameter.ParameterName = name;
-                parameter.Value = value;
-                insert.Parameters.Add(parameter);
-            }
-
-            insert.ExecuteNonQuery();
-        });
+        // the default language and the host's own texts that the plug-in shows
+        Insert.IntoTable(NameCompatibilityManager.GetTableName(typeof(Language)))
+            .Row(new { Name = "English", LanguageCulture = "en-US", UniqueSeoCode = "en", Published = true, DisplayOrder = 1 });
+        Insert.IntoTable(NameCompatibilityManager.GetTableName(typeof(LocaleStringResource)))
+            .Row(new { LanguageId = 1, ResourceName = "Admin.Plugins.Saved", ResourceValue = "The plugin has been updated successfully." })
+            .Row(new { LanguageId = 1, ResourceName = "Admin.ContentManagement.BlogComments.List", ResourceValue = "List" });
     }
 
     public override void Down()

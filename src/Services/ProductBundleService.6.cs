@@ -110,14 +110,13 @@ public partial class ProductBundleService : IProductBundleService
             var stockQuantityChanged = calculation.HasStockLimit && product.StockQuantity != previousStock;
 
             // Crossing the minimum stock threshold applies the low stock activity; moving back
-            // above it only undoes the activity when the catalog setting asks for it.
+            // above it undoes the activity, publishing again only when the catalog setting asks for it.
             if (stockQuantityChanged && !isNewBundle)
             {
                 var previouslyAtOrBelowThreshold = previousStock <= product.MinStockQuantity;
                 var nowAtOrBelowThreshold = product.StockQuantity <= product.MinStockQuantity;
 
-                if (previouslyAtOrBelowThreshold != nowAtOrBelowThreshold
-                    && (nowAtOrBelowThreshold || _catalogSettings.PublishBackProductWhenCancellingOrders))
+                if (previouslyAtOrBelowThreshold != nowAtOrBelowThreshold)
                 {
                     switch (product.LowStockActivity)
                     {
@@ -126,7 +125,8 @@ public partial class ProductBundleService : IProductBundleService
                             product.DisableWishlistButton = nowAtOrBelowThreshold;
                             break;
                         case LowStockActivity.Unpublish:
-                            product.Published = !nowAtOrBelowThreshold;
+                            if (nowAtOrBelowThreshold || _catalogSettings.PublishBackProductWhenCancellingOrders)
+                                product.Published = !nowAtOrBelowThreshold;
                             break;
                     }
                 }

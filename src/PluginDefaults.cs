@@ -9,6 +9,8 @@ public static class PluginDefaults
 
     public static string SidebarMenuSystemName => "ZENDATRA.ProductBundles";
 
+    public static string SidebarMenuGroupSystemName => "ZENDATRA.ProductBundles.Group";
+
     public static string SidebarMenuItemSystemName => "ZENDATRA.ProductBundles.List";
 
     public static string SidebarMenuSettingsSystemName => "ZENDATRA.ProductBundles.Settings";

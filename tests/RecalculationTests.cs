@@ -27,6 +27,10 @@ public class RecalculationTests(HostFixture host)
         var unlimited = await scope.ProductAsync("Least unlimited", 0m, 0, product => product.StockQuantity = 12);
         await scope.BundleAsync(unlimited, ProductBundlePriceMode.Automatic, 0m, (free, 1));
         Assert.Equal(ManageInventoryMethod.DontManageStock, (await StockAsync(scope, unlimited)).Method);
+
+        Assert.Equal([limited.Id, unlimited.Id], (await service.GetProductsInBundle(free.Id)).Select(product => product.Id).Order());
+        Assert.Equal([a.Id, b.Id, free.Id],
+            (await ((ProductBundleService)service).GetProductBundleItemsAsync(bundle.Id)).Select(item => item.ComponentProductId));
     }
 
     [Fact]

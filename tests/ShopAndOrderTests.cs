@@ -6,6 +6,7 @@ using MelveVo.Plugin.Misc.ProductBundles.Helpers;
 using MelveVo.Plugin.Misc.ProductBundles.Services;
 using Nop.Core.Domain.Catalog;
 using Nop.Core.Infrastructure;
+using Nop.Data;
 using Nop.Services.Configuration;
 
 namespace ProductBundles.Tests;
@@ -63,6 +64,8 @@ public class ShopAndOrderTests(HostFixture host)
                 model.Items.Select(item => (item.Name, item.Quantity, item.Url, item.Sku)).ToList());
             Assert.All(model.Items, item => Assert.False(string.IsNullOrEmpty(item.PictureUrl)));
             Assert.Equal("You save $2.50 against buying the items separately.", model.SavingsText);
+            Assert.Equal($"Contents: 2 × Contents A ({a.Sku}), 1 × Contents B ({b.Sku})",
+                await ((ProductBundleService)scope.Get<IProductBundleService>()).FormatBundleItemsAsync(bundle));
 
             var view = await ResolveViewPathHelper.GetThemesPathAsync("BundleContents.cshtml");
             Assert.True(File.Exists(Path.Combine(AppContext.BaseDirectory, view.TrimStart('~', '/'))), view);
@@ -99,6 +102,8 @@ public class ShopAndOrderTests(HostFixture host)
             Assert.Equal((16, 18, 8), ((await scope.ReloadAsync(a)).StockQuantity, (await scope.ReloadAsync(b)).StockQuantity,
                 (await scope.ReloadAsync(bundleProduct)).StockQuantity));
             Assert.Equal($"2 x Order A{Environment.NewLine}1 x Order B", await scope.Get<IProductBundleService>().FormatContentsAsync(bundle, 0));
+            var history = await scope.Get<IRepository<StockQuantityHistory>>().GetAllAsync(query => query.Where(entry => entry.ProductId == a.Id));
+            Assert.EndsWith($"(bundle '{bundleProduct.Sku}')", Assert.Single(history).Message);
         }
     }
 }

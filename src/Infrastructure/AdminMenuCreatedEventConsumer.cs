@@ -87,7 +87,7 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Infrastructure
             {
                 Title = await _localizationService.GetResourceAsync("Admin.ContentManagement.BlogComments.List"),
                 Visible = true,
-                SystemName = PluginDefaults.SidebarMenuSystemName,
+                SystemName = PluginDefaults.SidebarMenuGroupSystemName,
                 IconClass = "far fa-dot-circle",
             };
             companyNode.ChildNodes.Add(listPage);

@@ -112,7 +112,7 @@ public class BundleProductServiceDecorator : ProductServiceDecoratorBase
         var items = await bundleService.GetItemsAsync(bundle.Id);
 
         var adjustmentMessage = (message ?? string.Empty)
-            + " (bundle " + await GetResourceNameAsync(bundleProduct);
+            + " (bundle " + await GetResourceNameAsync(bundleProduct) + ")";
 
         foreach (var component in items)
         {

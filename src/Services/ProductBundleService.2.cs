@@ -86,7 +86,8 @@ public partial class ProductBundleService : IProductBundleService
     {
         return await _productBundleItemRepository.GetAllAsync(query =>
         {
-            return query.OrderBy(item => item.Id);
+            return query.Where(item => !productBundleId.HasValue || item.ProductBundleId == productBundleId.Value)
+                .OrderBy(item => item.Id);
         });
     }
 

@@ -37,8 +37,8 @@ public partial class ProductBundleService : IProductBundleService
         var productDict = products.ToDictionary(product => product.Id);
 
         //load resources
-        var wrappedItemTemplate = await _localizationService.GetResourceAsync($"{ProductBundlesDefaults.PublicResourcePrefix}BundleItemFormat", languageId);
-        var itemTemplate = await _localizationService.GetResourceAsync($"{ProductBundlesDefaults.PublicResourcePrefix}BundleItemWithSkuFormat", languageId);
+        var wrappedItemTemplate = await _localizationService.GetResourceAsync($"{ProductBundlesDefaults.PublicResourcePrefix}BundleItemWithSkuFormat", languageId);
+        var itemTemplate = await _localizationService.GetResourceAsync($"{ProductBundlesDefaults.PublicResourcePrefix}BundleItemFormat", languageId);
         var bundleTemplate = await _localizationService.GetResourceAsync($"{ProductBundlesDefaults.PublicResourcePrefix}BundleWrapperFormat", languageId);
 
         var formattedItems = new List<string>();

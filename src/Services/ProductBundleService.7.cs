@@ -107,7 +107,8 @@ public partial class ProductBundleService : IProductBundleService
     public async Task<IList<Product>> GetProductsInBundle(int productId)
     {
         var query = from pbi in _productBundleItemRepository.Table
-                    join product in _productRepository.Table on pbi.ProductBundleId equals product.Id
+                    join bundle in _productBundleRepository.Table on pbi.ProductBundleId equals bundle.Id
+                    join product in _productRepository.Table on bundle.ProductId equals product.Id
                     where pbi.ComponentProductId == productId && !product.Deleted
                     select product;
 

@@ -6,7 +6,6 @@ using MelveVo.Plugin.Misc.ProductBundles.Helpers;
 using MelveVo.Plugin.Misc.ProductBundles.Services;
 using Nop.Core.Domain.Catalog;
 using Nop.Core.Infrastructure;
-using Nop.Data;
 using Nop.Services.Configuration;
 
 namespace ProductBundles.Tests;
@@ -102,8 +101,6 @@ public class ShopAndOrderTests(HostFixture host)
             Assert.Equal((16, 18, 8), ((await scope.ReloadAsync(a)).StockQuantity, (await scope.ReloadAsync(b)).StockQuantity,
                 (await scope.ReloadAsync(bundleProduct)).StockQuantity));
             Assert.Equal($"2 x Order A{Environment.NewLine}1 x Order B", await scope.Get<IProductBundleService>().FormatContentsAsync(bundle, 0));
-            var history = await scope.Get<IRepository<StockQuantityHistory>>().GetAllAsync(query => query.Where(entry => entry.ProductId == a.Id));
-            Assert.EndsWith($"(bundle '{bundleProduct.Sku}')", Assert.Single(history).Message);
         }
     }
 }

@@ -535,9 +535,9 @@ public class ProductBundleAdminController : BaseAdminController
             var freshProduct = await _productService.GetProductByIdAsync(productId);
             var figures = await _modelFactory.PrepareFiguresAsync(bundle, freshProduct);
 
-            var mmm = await L("Admin.Info.SavedSettings");
+            var okMsg = await L("Admin.Info.SavedSettings");
 
-            return ResultJson(true, mmm, figures);
+            return ResultJson(true, okMsg, figures);
         }
         catch (Exception exception)
         {

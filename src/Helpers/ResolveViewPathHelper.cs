@@ -11,9 +11,9 @@ public class ResolveViewPathHelper {
 
     public static async Task<string> GetThemesPathAsync(string file) {
         string currentThemeName = await EngineContext.Current.Resolve<IThemeContext>().GetWorkingThemeNameAsync();
-        var slug = EngineContext.Current.Resolve<Nop.Core.Caching.IStaticCacheManager>();
-        var cacheKey = slug.PrepareKeyForDefaultCache(ProductBundlesCacheKeys.THEMES_PATH_CacheKey, currentThemeName, file);
-        return await slug.GetAsync(cacheKey, () => {
+        var staticCacheManager = EngineContext.Current.Resolve<Nop.Core.Caching.IStaticCacheManager>();
+        var cacheKey = staticCacheManager.PrepareKeyForDefaultCache(ProductBundlesCacheKeys.THEMES_PATH_CacheKey, currentThemeName, file);
+        return await staticCacheManager.GetAsync(cacheKey, () => {
             var _fileProvider = EngineContext.Current.Resolve<Nop.Core.Infrastructure.INopFileProvider>();
             
             var currentViewPath = "/Themes/" + currentThemeName + "/Views/ProductBundles/" + file;
@@ -34,9 +34,9 @@ public class ResolveViewPathHelper {
     public static async Task<string> GetThemesStyleAsync(string file) {
         string currentThemeName = await EngineContext.Current.Resolve<IThemeContext>().GetWorkingThemeNameAsync();
 
-        var slug = EngineContext.Current.Resolve<Nop.Core.Caching.IStaticCacheManager>();
-        var cacheKey = slug.PrepareKeyForDefaultCache(ProductBundlesCacheKeys.THEMES_PATH_CacheKey, currentThemeName, PluginLog.SystemName + "/" + file);
-        return await slug.GetAsync(cacheKey, () => {
+        var staticCacheManager = EngineContext.Current.Resolve<Nop.Core.Caching.IStaticCacheManager>();
+        var cacheKey = staticCacheManager.PrepareKeyForDefaultCache(ProductBundlesCacheKeys.THEMES_PATH_CacheKey, currentThemeName, PluginLog.SystemName + "/" + file);
+        return await staticCacheManager.GetAsync(cacheKey, () => {
             var _fileProvider = EngineContext.Current.Resolve<Nop.Core.Infrastructure.INopFileProvider>();
             
             var currentViewPath = PluginLog.Folder + "Themes/" + currentThemeName + "/Content/" + file;

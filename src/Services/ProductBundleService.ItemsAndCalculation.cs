@@ -26,37 +26,37 @@ public partial class ProductBundleService : IProductBundleService
     {
         public BundleLookup(IList<ProductBundle> bundles, IList<ProductBundleItem> items)
         {
-            tm = bundles;
-            tn = bundles.ToDictionary(bundle => bundle.Id);
+            _bundles = bundles;
+            _bundlesById = bundles.ToDictionary(bundle => bundle.Id);
 
-            to = new Dictionary<int, ProductBundle>();
+            _bundlesByProductId = new Dictionary<int, ProductBundle>();
             foreach (var bundle in bundles)
                 BundlesByProductId.TryAdd(bundle.ProductId, bundle);
 
-            tp = items.ToDictionary(item => item.Id);
+            _itemsById = items.ToDictionary(item => item.Id);
 
-            tq = items.Where(item => BundlesById.ContainsKey(item.ProductBundleId))
+            _itemsByBundleId = items.Where(item => BundlesById.ContainsKey(item.ProductBundleId))
                 .GroupBy(item => item.ProductBundleId)
                 .ToDictionary(group => group.Key,
                     group => group.OrderBy(item => item.DisplayOrder).ThenBy(item => item.Id).ToList() as IList<ProductBundleItem>);
 
-            tr = items.Where(item => BundlesById.ContainsKey(item.ProductBundleId))
+            _bundleIdsByComponentProductId = items.Where(item => BundlesById.ContainsKey(item.ProductBundleId))
                 .GroupBy(item => item.ComponentProductId)
                 .ToDictionary(group => group.Key,
                     group => group.Select(item => item.ProductBundleId).Distinct().ToList() as IList<int>);
         }
 
-        public IList<ProductBundle> Bundles => tm;
+        public IList<ProductBundle> Bundles => _bundles;
 
-        public Dictionary<int, ProductBundle> BundlesById => tn;
+        public Dictionary<int, ProductBundle> BundlesById => _bundlesById;
 
-        public Dictionary<int, ProductBundle> BundlesByProductId => to;
+        public Dictionary<int, ProductBundle> BundlesByProductId => _bundlesByProductId;
 
-        public Dictionary<int, ProductBundleItem> ItemsById => tp;
+        public Dictionary<int, ProductBundleItem> ItemsById => _itemsById;
 
-        public Dictionary<int, IList<ProductBundleItem>> ItemsByBundleId => tq;
+        public Dictionary<int, IList<ProductBundleItem>> ItemsByBundleId => _itemsByBundleId;
 
-        public Dictionary<int, IList<int>> BundleIdsByComponentProductId => tr;
+        public Dictionary<int, IList<int>> BundleIdsByComponentProductId => _bundleIdsByComponentProductId;
     }
 
     #endregion

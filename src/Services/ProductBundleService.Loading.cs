@@ -53,11 +53,11 @@ public partial class ProductBundleService : IProductBundleService
 
     private sealed partial class BundleLookup
     {
-        private readonly IList<ProductBundle> tm;
-        private readonly Dictionary<int, ProductBundle> tn;
-        private readonly Dictionary<int, ProductBundle> to;
-        private readonly Dictionary<int, ProductBundleItem> tp;
-        private readonly Dictionary<int, IList<ProductBundleItem>> tq;
-        private readonly Dictionary<int, IList<int>> tr;
+        private readonly IList<ProductBundle> _bundles;
+        private readonly Dictionary<int, ProductBundle> _bundlesById;
+        private readonly Dictionary<int, ProductBundle> _bundlesByProductId;
+        private readonly Dictionary<int, ProductBundleItem> _itemsById;
+        private readonly Dictionary<int, IList<ProductBundleItem>> _itemsByBundleId;
+        private readonly Dictionary<int, IList<int>> _bundleIdsByComponentProductId;
     }
 }

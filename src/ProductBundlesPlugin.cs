@@ -185,16 +185,16 @@ public class ProductBundlesPlugin : BasePlugin, IMiscPlugin, IWidgetPlugin
     {
         var settingsService = EngineContext.Current.Resolve<ISettingService>();
         var settings = await settingsService.LoadSettingAsync<ProductBundlesSettings>();
-        var routerVersion = settings.Version < 100;
+        var legacyVersion = settings.Version < 100;
 
-        if (routerVersion)
+        if (legacyVersion)
         {
             settings.Version = 100;
             await settingsService.SaveSettingAsync(settings, s => s.Version);
             await settingsService.ClearCacheAsync();
         }
 
-        await InstallLocaleResources.UpdateAsync(legacyResource: routerVersion);
+        await InstallLocaleResources.UpdateAsync(legacyResource: legacyVersion);
         await base.UpdateAsync(currentVersion, targetVersion);
     }
 

@@ -45,10 +45,10 @@ public class ProductBundleAdminController : BaseAdminController
 
     #endregion
 
-    #region ..ctor
+    #region Ctor
 
     /// <summary>
-    /// ..ctor
+    /// Ctor
     /// </summary>
     public ProductBundleAdminController(IProductModelFactory productModelFactory, ZENDATRALogger zendatraLogger, ILocalizationService localizationService, ILogger logger, IMultipackService multipackService, INotificationService notificationService, IProductBundleModelFactory modelFactory, IProductBundleService bundleService, IProductService productService, IWorkContext workContext, ProductBundlesSettings settings, TestDataPlugin testDataPlugin)
     {
@@ -67,7 +67,7 @@ public class ProductBundleAdminController : BaseAdminController
     }
     #endregion
 
-    #region ..Custom sections
+    #region Custom sections
 
     private static string Page(string name)
     {
@@ -121,7 +121,7 @@ public class ProductBundleAdminController : BaseAdminController
         return ResultJson(false, msg);
     }
 
-    private async Task RecalculateBundleQuietAsync(ProductBundle bundle, int countBefore)
+    private async Task UpdateNumberOfItemsAsync(ProductBundle bundle, int countBefore)
     {
         try
         {
@@ -267,7 +267,7 @@ public class ProductBundleAdminController : BaseAdminController
             await _bundleService.RecalculateAsync(bundle);
 
             int itemsCount = (await _bundleService.GetItemsAsync(bundle.Id)).Count;
-            await RecalculateBundleQuietAsync(bundle, itemsCount);
+            await UpdateNumberOfItemsAsync(bundle, itemsCount);
         }
 
         return new NullJsonResult();
@@ -296,7 +296,7 @@ public class ProductBundleAdminController : BaseAdminController
             await _bundleService.UpdateBundleAsync(bundle);
             await _bundleService.RecalculateAsync(bundle);
 
-            await RecalculateBundleQuietAsync(bundle, countBefore);
+            await UpdateNumberOfItemsAsync(bundle, countBefore);
         }
 
         return new NullJsonResult();
@@ -385,7 +385,7 @@ public class ProductBundleAdminController : BaseAdminController
                 await _bundleService.UpdateBundleAsync(bundle);
                 await _bundleService.RecalculateAsync(bundle);
 
-                await RecalculateBundleQuietAsync(bundle, itemsBefore.Count);
+                await UpdateNumberOfItemsAsync(bundle, itemsBefore.Count);
 
                 await LogMessageAsync($"ComponentAdd OK: bundle {bundle.Id}, added {added}");
             }

@@ -98,7 +98,7 @@ public class ProductBundleModelFactory : IProductBundleModelFactory
 
     #endregion
 
-    #region Methodos
+    #region Methods
 
     #region helpers
 
@@ -567,13 +567,13 @@ public class ProductBundleModelFactory : IProductBundleModelFactory
 
             if (showSavings && bundle.PriceModeId == (int)ProductBundlePriceMode.Automatic && bundle.DiscountPercent > 0)
             {
-                var oldPrice = await _priceCalculationService.RoundPriceAsync(separateSum) - bundleProduct.Price;
-                if (oldPrice > 0)
+                var saving = await _priceCalculationService.RoundPriceAsync(separateSum) - bundleProduct.Price;
+                if (saving > 0)
                 {
-                    var (saving, _) = await _taxService.GetProductPriceAsync(bundleProduct, oldPrice);
-                    var workingCurrency = await _currencyService.ConvertFromPrimaryStoreCurrencyAsync(saving, await _workContext.GetWorkingCurrencyAsync());
+                    var (savingWithTax, _) = await _taxService.GetProductPriceAsync(bundleProduct, saving);
+                    var savingInWorkingCurrency = await _currencyService.ConvertFromPrimaryStoreCurrencyAsync(savingWithTax, await _workContext.GetWorkingCurrencyAsync());
                     var template = await _localizationService.GetResourceAsync($"{ProductBundlesDefaults.PublicResourcePrefix}SavingsFormat");
-                    model.SavingsText = string.Format(template, await _priceFormatter.FormatPriceAsync(workingCurrency));
+                    model.SavingsText = string.Format(template, await _priceFormatter.FormatPriceAsync(savingInWorkingCurrency));
                 }
             }
         }

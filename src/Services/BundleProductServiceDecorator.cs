@@ -112,7 +112,7 @@ public class BundleProductServiceDecorator : ProductServiceDecoratorBase
         var items = await bundleService.GetItemsAsync(bundle.Id);
 
         var adjustmentMessage = (message ?? string.Empty)
-            + " (bundle " + await GetResourceNameAsync(bundleProduct) + ")";
+            + " (bundle " + await FormatBundleNameAsync(bundleProduct) + ")";
 
         foreach (var component in items)
         {
@@ -185,7 +185,7 @@ public class BundleProductServiceDecorator : ProductServiceDecoratorBase
     }
 
     //formats the bundle's SKU (or id) through the admin language resource pattern
-    private async Task<string> GetResourceNameAsync(Product bundleProduct)
+    private async Task<string> FormatBundleNameAsync(Product bundleProduct)
     {
         var name = string.IsNullOrEmpty(bundleProduct.Sku) 
             ? "" + bundleProduct.Id 

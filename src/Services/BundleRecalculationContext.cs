@@ -27,7 +27,7 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Services
         /// Sets drop duplicates, so a product touched many times is returned once.
         /// </summary>
         private readonly HashSet<int> _affected = new();
-        private readonly HashSet<int> _writingBundleIds = new();
+        private readonly HashSet<int> _writingProductIds = new();
         private int _deferralDepth;
 
         public static BundleRecalculationContext Current => Ambient.Value;
@@ -35,7 +35,7 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Services
         public bool IsDeferring => _deferralDepth > 0;
 
         /// <summary>True while a bundle recalculation write-back is running for the given product id.</summary>
-        public bool IsWriting(int productId) => _writingBundleIds.Contains(productId);
+        public bool IsWriting(int productId) => _writingProductIds.Contains(productId);
 
         public void AddAffected(int productId) => _affected.Add(productId);
 
@@ -89,7 +89,7 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Services
             if (created)
                 Ambient.Value = new BundleRecalculationContext();
 
-            Ambient.Value._writingBundleIds.Add(productId);
+            Ambient.Value._writingProductIds.Add(productId);
             return created;
         }
 
@@ -99,7 +99,7 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Services
             if (context == null)
                 return;
 
-            context._writingBundleIds.Remove(productId);
+            context._writingProductIds.Remove(productId);
 
             if (created)
                 Ambient.Value = null;

@@ -37,7 +37,7 @@ public partial class ProductBundleService : IProductBundleService
         var productDict = products.ToDictionary(product => product.Id);
 
         //load resources
-        var wrappedItemTemplate = await _localizationService.GetResourceAsync($"{ProductBundlesDefaults.PublicResourcePrefix}BundleItemWithSkuFormat", languageId);
+        var itemWithSkuTemplate = await _localizationService.GetResourceAsync($"{ProductBundlesDefaults.PublicResourcePrefix}BundleItemWithSkuFormat", languageId);
         var itemTemplate = await _localizationService.GetResourceAsync($"{ProductBundlesDefaults.PublicResourcePrefix}BundleItemFormat", languageId);
         var bundleTemplate = await _localizationService.GetResourceAsync($"{ProductBundlesDefaults.PublicResourcePrefix}BundleWrapperFormat", languageId);
 
@@ -51,10 +51,10 @@ public partial class ProductBundleService : IProductBundleService
             var name = WebUtility.HtmlEncode(await _localizationService.GetLocalizedAsync(product, product => product.Name, languageId));
             var sku = WebUtility.HtmlEncode(product.Sku ?? string.Empty);
 
-            //try wrapped format
+            //items with a SKU show it
             if (!string.IsNullOrEmpty(sku))
             {
-                formattedItems.Add(string.Format(wrappedItemTemplate, item.Quantity, name, sku));
+                formattedItems.Add(string.Format(itemWithSkuTemplate, item.Quantity, name, sku));
                 continue;
             }
 

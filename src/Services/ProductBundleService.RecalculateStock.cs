@@ -63,32 +63,32 @@ public partial class ProductBundleService : IProductBundleService
                 return false;
 
             var previousStock = product.StockQuantity;
-            var stockChanged = false;
+            var productChanged = false;
 
-            var shouldTrackStock = calculation.HasStockLimit ?
+            var manageInventoryMethod = calculation.HasStockLimit ?
                 ManageInventoryMethod.ManageStock :
                 ManageInventoryMethod.DontManageStock;
 
             var preserveStock = product.ManageInventoryMethodId == (int)ManageInventoryMethod.ManageStock
-                && shouldTrackStock == ManageInventoryMethod.DontManageStock;
+                && manageInventoryMethod == ManageInventoryMethod.DontManageStock;
 
-            if (product.ManageInventoryMethodId != (int)shouldTrackStock)
+            if (product.ManageInventoryMethodId != (int)manageInventoryMethod)
             {
-                product.ManageInventoryMethod = shouldTrackStock;
-                stockChanged = true;
+                product.ManageInventoryMethod = manageInventoryMethod;
+                productChanged = true;
             }
 
             // Bundle stock is always managed directly, never through warehouse assignments.
             if (product.UseMultipleWarehouses)
             {
                 product.UseMultipleWarehouses = false;
-                stockChanged = true;
+                productChanged = true;
             }
 
             if (calculation.HasStockLimit && product.StockQuantity != calculation.Stock)
             {
                 product.StockQuantity = calculation.Stock;
-                stockChanged = true;
+                productChanged = true;
             }
 
             // Price is recalculated on every stock recalc, keeping it in step with the components.
@@ -97,13 +97,13 @@ public partial class ProductBundleService : IProductBundleService
                 if (decimal.Round(product.Price, 4) != calculation.Price)
                 {
                     product.Price = calculation.Price;
-                    stockChanged = true;
+                    productChanged = true;
                 }
 
                 if (bundle.SetOldPriceToSum && decimal.Round(product.OldPrice, 4) != calculation.OldPrice)
                 {
                     product.OldPrice = calculation.OldPrice;
-                    stockChanged = true;
+                    productChanged = true;
                 }
             }
 
@@ -151,7 +151,7 @@ public partial class ProductBundleService : IProductBundleService
                 }
             }
 
-            if (!stockChanged)
+            if (!productChanged)
                 return false;
 
             product.UpdatedOnUtc = DateTime.UtcNow;

@@ -104,7 +104,7 @@ public class ProductBundlesPlugin : BasePlugin, IMiscPlugin, IWidgetPlugin
             NumberOfItemsSpecificationAttributeId = 0,
             showDebugInfo = false,
             SerialNumber = string.Empty,
-            Version = 100
+            Version = PluginLog.ReleaseVersion
         });
 
 
@@ -185,11 +185,11 @@ public class ProductBundlesPlugin : BasePlugin, IMiscPlugin, IWidgetPlugin
     {
         var settingsService = EngineContext.Current.Resolve<ISettingService>();
         var settings = await settingsService.LoadSettingAsync<ProductBundlesSettings>();
-        var legacyVersion = settings.Version < 100;
+        var legacyVersion = settings.Version < PluginLog.ReleaseVersion;
 
         if (legacyVersion)
         {
-            settings.Version = 100;
+            settings.Version = PluginLog.ReleaseVersion;
             await settingsService.SaveSettingAsync(settings, s => s.Version);
             await settingsService.ClearCacheAsync();
         }

@@ -106,7 +106,7 @@ public class MultipackService : IMultipackService
         copy.UpdatedOnUtc = DateTime.UtcNow;
 
         // Default price = N × single component price.
-        if (priceModeId == 0)
+        if (priceModeId == (int)ProductBundlePriceMode.Fixed)
         {
             copy.Price = await _priceCalculationService.RoundPriceAsync(source.Price * quantity);
         }
@@ -154,9 +154,9 @@ public class MultipackService : IMultipackService
         if (await _productService.GetProductBySkuAsync(sku) is not null)
             throw new NopException(string.Format(await GetAdminResourceAsync("CreateMultipack.SkuExists"), sku));
 
-        // 2. Pricing mode: any mode other than 0 falls back to 1.
-        if (priceModeId != 0)
-            priceModeId = 1;
+        // 2. Pricing mode: any mode other than fixed falls back to automatic.
+        if (priceModeId != (int)ProductBundlePriceMode.Fixed)
+            priceModeId = (int)ProductBundlePriceMode.Automatic;
 
         if (discountPercent < 0 || discountPercent > ProductBundlesDefaults.MaxDiscountPercent)
             throw new NopException(await GetAdminResourceAsync("CreateMultipack.InvalidDiscountPercent"));
@@ -176,7 +176,7 @@ public class MultipackService : IMultipackService
             {
                 ProductId = copy.Id,
                 PriceModeId = priceModeId,
-                DiscountPercent = priceModeId == 1 ? discountPercent : 0,
+                DiscountPercent = priceModeId == (int)ProductBundlePriceMode.Automatic ? discountPercent : 0,
                 SetOldPriceToSum = setOldPriceToSum
             };
 

@@ -165,8 +165,8 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Services
         {
             var expectedMethodId =
                 calculation.HasStockLimit
-                    ? 1
-                    : 0;
+                    ? (int)ManageInventoryMethod.ManageStock
+                    : (int)ManageInventoryMethod.DontManageStock;
 
             if (snapshot.ManageInventoryMethodId != expectedMethodId)
                 return true;

@@ -20,7 +20,7 @@ public abstract class ProductServiceDecoratorBase : IProductService
     // Shared constructor that all derived classes use
     protected ProductServiceDecoratorBase(IProductService inner)
     {
-        _inner = inner ?? throw new ArgumentNullException("inner");
+        _inner = inner ?? throw new ArgumentNullException(nameof(inner));
     }
 
     // Expose the wrapped service (so other decorators can access it)
@@ -53,7 +53,7 @@ public abstract class ProductServiceDecoratorBase : IProductService
         return _inner.GetManufacturerFeaturedProductsAsync(manufacturerId, storeId);
     }
 
-    public virtual Task<IPagedList<Product>> GetProductsMarkedAsNewAsync(int storeId = 0, int pageIndex = 0, int pageSize = 2147483647)
+    public virtual Task<IPagedList<Product>> GetProductsMarkedAsNewAsync(int storeId = 0, int pageIndex = 0, int pageSize = int.MaxValue)
     {
         return _inner.GetProductsMarkedAsNewAsync(storeId, pageIndex, pageSize);
     }
@@ -93,12 +93,12 @@ public abstract class ProductServiceDecoratorBase : IProductService
         return _inner.GetNumberOfProductsInCategoryAsync(categoryIds, storeId);
     }
 
-    public virtual Task<IPagedList<Product>> SearchProductsAsync(int pageIndex = 0, int pageSize = 2147483647, IList<int> categoryIds = null, IList<int> manufacturerIds = null, int storeId = 0, int vendorId = 0, int warehouseId = 0, ProductType? productType = null, bool visibleIndividuallyOnly = false, bool excludeFeaturedProducts = false, decimal? priceMin = null, decimal? priceMax = null, int productTagId = 0, string keywords = null, bool searchDescriptions = false, bool searchManufacturerPartNumber = true, bool searchSku = true, bool searchProductTags = false, int languageId = 0, IList<SpecificationAttributeOption> filteredSpecOptions = null, ProductSortingEnum orderBy = ProductSortingEnum.Position, bool showHidden = false, bool? overridePublished = null)
+    public virtual Task<IPagedList<Product>> SearchProductsAsync(int pageIndex = 0, int pageSize = int.MaxValue, IList<int> categoryIds = null, IList<int> manufacturerIds = null, int storeId = 0, int vendorId = 0, int warehouseId = 0, ProductType? productType = null, bool visibleIndividuallyOnly = false, bool excludeFeaturedProducts = false, decimal? priceMin = null, decimal? priceMax = null, int productTagId = 0, string keywords = null, bool searchDescriptions = false, bool searchManufacturerPartNumber = true, bool searchSku = true, bool searchProductTags = false, int languageId = 0, IList<SpecificationAttributeOption> filteredSpecOptions = null, ProductSortingEnum orderBy = ProductSortingEnum.Position, bool showHidden = false, bool? overridePublished = null)
     {
         return _inner.SearchProductsAsync(pageIndex, pageSize, categoryIds, manufacturerIds, storeId, vendorId, warehouseId, productType, visibleIndividuallyOnly, excludeFeaturedProducts, priceMin, priceMax, productTagId, keywords, searchDescriptions, searchManufacturerPartNumber, searchSku, searchProductTags, languageId, filteredSpecOptions, orderBy, showHidden, overridePublished);
     }
 
-    public virtual Task<IPagedList<Product>> GetProductsByProductAttributeIdAsync(int productAttributeId, int pageIndex = 0, int pageSize = 2147483647)
+    public virtual Task<IPagedList<Product>> GetProductsByProductAttributeIdAsync(int productAttributeId, int pageIndex = 0, int pageSize = int.MaxValue)
     {
         return _inner.GetProductsByProductAttributeIdAsync(productAttributeId, pageIndex, pageSize);
     }
@@ -108,12 +108,12 @@ public abstract class ProductServiceDecoratorBase : IProductService
         return _inner.GetAssociatedProductsAsync(parentGroupedProductId, storeId, vendorId, showHidden);
     }
 
-    public virtual Task<IPagedList<Product>> GetLowStockProductsAsync(int? vendorId = null, bool? loadPublishedOnly = true, int pageIndex = 0, int pageSize = 2147483647, bool getOnlyTotalCount = false)
+    public virtual Task<IPagedList<Product>> GetLowStockProductsAsync(int? vendorId = null, bool? loadPublishedOnly = true, int pageIndex = 0, int pageSize = int.MaxValue, bool getOnlyTotalCount = false)
     {
         return _inner.GetLowStockProductsAsync(vendorId, loadPublishedOnly, pageIndex, pageSize, getOnlyTotalCount);
     }
 
-    public virtual Task<IPagedList<ProductAttributeCombination>> GetLowStockProductCombinationsAsync(int? vendorId = null, bool? loadPublishedOnly = true, int pageIndex = 0, int pageSize = 2147483647, bool getOnlyTotalCount = false)
+    public virtual Task<IPagedList<ProductAttributeCombination>> GetLowStockProductCombinationsAsync(int? vendorId = null, bool? loadPublishedOnly = true, int pageIndex = 0, int pageSize = int.MaxValue, bool getOnlyTotalCount = false)
     {
         return _inner.GetLowStockProductCombinationsAsync(vendorId, loadPublishedOnly, pageIndex, pageSize, getOnlyTotalCount);
     }
@@ -343,7 +343,7 @@ public abstract class ProductServiceDecoratorBase : IProductService
         return _inner.GetProductsImagesIdsAsync(productsIds);
     }
 
-    public virtual Task<IPagedList<Product>> GetProductsWithAppliedDiscountAsync(int? discountId = null, bool showHidden = false, int pageIndex = 0, int pageSize = 2147483647)
+    public virtual Task<IPagedList<Product>> GetProductsWithAppliedDiscountAsync(int? discountId = null, bool showHidden = false, int pageIndex = 0, int pageSize = int.MaxValue)
     {
         return _inner.GetProductsWithAppliedDiscountAsync(discountId, showHidden, pageIndex, pageSize);
     }
@@ -398,7 +398,7 @@ public abstract class ProductServiceDecoratorBase : IProductService
         return _inner.AddStockQuantityHistoryEntryAsync(product, quantityAdjustment, stockQuantity, warehouseId, message, combinationId);
     }
 
-    public virtual Task<IPagedList<StockQuantityHistory>> GetStockQuantityHistoryAsync(Product product, int warehouseId = 0, int combinationId = 0, int pageIndex = 0, int pageSize = 2147483647)
+    public virtual Task<IPagedList<StockQuantityHistory>> GetStockQuantityHistoryAsync(Product product, int warehouseId = 0, int combinationId = 0, int pageIndex = 0, int pageSize = int.MaxValue)
     {
         return _inner.GetStockQuantityHistoryAsync(product, warehouseId, combinationId, pageIndex, pageSize);
     }

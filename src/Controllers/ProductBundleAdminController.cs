@@ -81,7 +81,7 @@ public class ProductBundleAdminController : BaseAdminController
 
     private async Task LogMessageAsync(string message)
     {
-        if (_settings.showDebugInfo == true)
+        if (_settings.showDebugInfo)
         {
             await _zendatraLogger.LogMessageAsync(message);
         }

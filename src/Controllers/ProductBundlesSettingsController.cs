@@ -1,5 +1,6 @@
 using MelveVo.Plugin.Misc.ProductBundles.Domain;
 using MelveVo.Plugin.Misc.ProductBundles.Factories;
+using MelveVo.Plugin.Misc.ProductBundles.Infrastructure;
 using MelveVo.Plugin.Misc.ProductBundles.Logger;
 using MelveVo.Plugin.Misc.ProductBundles.Models;
 using MelveVo.Plugin.Misc.ProductBundles.Services;
@@ -306,7 +307,7 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Controllers
             model.LicenseStatus = await _testDataPlugin.GetLicenseStatusAsync();
             model.StoreUrl = await _testDataPlugin.GetStoreUrlAsync();
             model.TrialPeriodEnd = _testDataPlugin.GetTrialPeriodEnd();
-            model.IsDecoratorActive = MelveVo.Plugin.Misc.ProductBundles.Infrastructure.ProductServiceDecoration
+            model.IsDecoratorActive = ProductServiceDecoration
                 .IsInChain(EngineContext.Current.Resolve<IServiceCollection>());
             
             try

@@ -32,7 +32,7 @@ public class ProductBundleModelFactory : IProductBundleModelFactory
 {
     #region Fields
 
-    private readonly Nop.Core.Domain.Catalog.CatalogSettings _catalogSettings;
+    private readonly CatalogSettings _catalogSettings;
     private readonly CurrencySettings _currencySettings;
     private readonly IAclService _aclService;
     private readonly ICurrencyService _currencyService;
@@ -57,7 +57,7 @@ public class ProductBundleModelFactory : IProductBundleModelFactory
 
     #region Ctor
 
-    public ProductBundleModelFactory(Nop.Core.Domain.Catalog.CatalogSettings catalogSettings,
+    public ProductBundleModelFactory(CatalogSettings catalogSettings,
         CurrencySettings currencySettings,
         IAclService aclService,
         ICurrencyService currencyService,

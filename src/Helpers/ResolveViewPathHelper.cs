@@ -1,4 +1,5 @@
 using MelveVo.Plugin.Misc.ProductBundles.Infrastructure.Cache;
+using Nop.Core.Caching;
 using Nop.Core.Infrastructure;
 using Nop.Services.Themes;
 
@@ -11,17 +12,17 @@ public class ResolveViewPathHelper {
 
     public static async Task<string> GetThemesPathAsync(string file) {
         string currentThemeName = await EngineContext.Current.Resolve<IThemeContext>().GetWorkingThemeNameAsync();
-        var staticCacheManager = EngineContext.Current.Resolve<Nop.Core.Caching.IStaticCacheManager>();
+        var staticCacheManager = EngineContext.Current.Resolve<IStaticCacheManager>();
         var cacheKey = staticCacheManager.PrepareKeyForDefaultCache(ProductBundlesCacheKeys.THEMES_PATH_CacheKey, currentThemeName, file);
         return await staticCacheManager.GetAsync(cacheKey, () => {
-            var _fileProvider = EngineContext.Current.Resolve<Nop.Core.Infrastructure.INopFileProvider>();
+            var fileProvider = EngineContext.Current.Resolve<INopFileProvider>();
             
             var currentViewPath = "/Themes/" + currentThemeName + "/Views/ProductBundles/" + file;
-            if (!_fileProvider.FileExists(_fileProvider.MapPath(currentViewPath))) {
+            if (!fileProvider.FileExists(fileProvider.MapPath(currentViewPath))) {
                 currentViewPath = "/Plugins/MelveVo.Misc.ProductBundles/Views/" + file;
-                if (!_fileProvider.FileExists(_fileProvider.MapPath(currentViewPath))) {
+                if (!fileProvider.FileExists(fileProvider.MapPath(currentViewPath))) {
                     currentViewPath = PluginLog.Folder + "Themes/" + currentThemeName + "/Views/" + file;
-                    if (!_fileProvider.FileExists(_fileProvider.MapPath(currentViewPath))) {
+                    if (!fileProvider.FileExists(fileProvider.MapPath(currentViewPath))) {
                         currentViewPath = PluginLog.Folder + "Views/" + file;
                     }
                 }
@@ -34,13 +35,13 @@ public class ResolveViewPathHelper {
     public static async Task<string> GetThemesStyleAsync(string file) {
         string currentThemeName = await EngineContext.Current.Resolve<IThemeContext>().GetWorkingThemeNameAsync();
 
-        var staticCacheManager = EngineContext.Current.Resolve<Nop.Core.Caching.IStaticCacheManager>();
+        var staticCacheManager = EngineContext.Current.Resolve<IStaticCacheManager>();
         var cacheKey = staticCacheManager.PrepareKeyForDefaultCache(ProductBundlesCacheKeys.THEMES_PATH_CacheKey, currentThemeName, PluginLog.SystemName + "/" + file);
         return await staticCacheManager.GetAsync(cacheKey, () => {
-            var _fileProvider = EngineContext.Current.Resolve<Nop.Core.Infrastructure.INopFileProvider>();
+            var fileProvider = EngineContext.Current.Resolve<INopFileProvider>();
             
             var currentViewPath = PluginLog.Folder + "Themes/" + currentThemeName + "/Content/" + file;
-            if (!_fileProvider.FileExists(_fileProvider.MapPath(currentViewPath))) {
+            if (!fileProvider.FileExists(fileProvider.MapPath(currentViewPath))) {
                 currentViewPath = PluginLog.Folder + "Content/" + file;
             }
             

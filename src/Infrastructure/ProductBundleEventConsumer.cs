@@ -204,7 +204,7 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Infrastructure
 
             // If this product is currently being written by the recalculation
             // context, skip it.
-            var ctx = ProductBundles.Services.BundleRecalculationContext.Current;
+            var ctx = BundleRecalculationContext.Current;
             if (ctx != null && ctx.IsWriting(productId))
                 return;
 

@@ -188,7 +188,7 @@ public class BundleProductServiceDecorator : ProductServiceDecoratorBase
     private async Task<string> FormatBundleNameAsync(Product bundleProduct)
     {
         var name = string.IsNullOrEmpty(bundleProduct.Sku) 
-            ? "" + bundleProduct.Id 
+            ? bundleProduct.Id.ToString() 
             : bundleProduct.Sku;
         
         try

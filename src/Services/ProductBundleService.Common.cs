@@ -25,8 +25,7 @@ public partial class ProductBundleService : IProductBundleService
     }
     public async Task<ProductBundle> GetProductBundleByIdAsync(int productBundleId)
     {
-        var productBundle = await _productBundleRepository.GetByIdAsync(productBundleId, cache => default);
-        return productBundle;
+        return await _productBundleRepository.GetByIdAsync(productBundleId, cache => default);
     }
     public async Task<IList<ProductBundle>> GetAllProductBundleAsync()
     {
@@ -70,14 +69,11 @@ public partial class ProductBundleService : IProductBundleService
             .OrderBy(x => x.product.Name)
             .ThenBy(x => x.bundle.Id);
 
-        var mappedQuery = query.Select(x => x.bundle);
-
-        return await mappedQuery.ToPagedListAsync(pageIndex, pageSize);
+        return await query.Select(x => x.bundle).ToPagedListAsync(pageIndex, pageSize);
     }
     public async Task<ProductBundleItem> GetProductBundleItemByIdAsync(int productBundleId, int productId)
     {
-        var productBundleItem = await _productBundleItemRepository.Table.Where(x => x.ProductBundleId == productBundleId && x.ComponentProductId == productId).FirstOrDefaultAsync();
-        return productBundleItem;
+        return await _productBundleItemRepository.Table.Where(x => x.ProductBundleId == productBundleId && x.ComponentProductId == productId).FirstOrDefaultAsync();
     }
 
 

@@ -23,12 +23,12 @@ public partial class ProductBundleService : IProductBundleService
         }
         catch (Exception ex)
         {
-            await LogAsync("" + ex.Message);
+            await LogAsync(ex.Message);
             if (!IsNoSuchTableException(ex))
             {
                 try
                 {
-                    await _logger.ErrorAsync("" + ex.Message, ex, null);
+                    await _logger.ErrorAsync(ex.Message, ex, null);
                 }
                 catch
                 {

@@ -99,9 +99,7 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Services
             if (_snapshot is not null)
                 return _snapshot;
 
-            var gate = Gate;
-
-            await gate.WaitAsync();
+            await Gate.WaitAsync();
 
             try
             {
@@ -111,7 +109,7 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Services
             }
             finally
             {
-                gate.Release();
+                Gate.Release();
             }
         }
 
@@ -120,9 +118,7 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Services
             if (_snapshot is not null)
                 return _snapshot;
 
-            var gate = Gate;
-
-            await gate.WaitAsync();
+            await Gate.WaitAsync();
 
             try
             {
@@ -132,7 +128,7 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Services
             }
             finally
             {
-                gate.Release();
+                Gate.Release();
             }
         }
 
@@ -334,14 +330,12 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Services
                     x => x.product.Sku.Contains(sku));
             }
 
-            var bundles = await query
+            return await query
                 .OrderByDescending(x => x.product.UpdatedOnUtc)
                 .Select(x => x.bundle)
                 .ToPagedListAsync(
                     pageIndex,
                     pageSize);
-
-            return bundles;
         }
 
         public virtual async Task InsertBundleAsync(ProductBundle bundle)
@@ -623,12 +617,11 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Services
 
                 if (fallbackLanguageId is 0)
                     return product.Name;
+
+                var currentLanguage = await languageService.GetLanguageByIdAsync(fallbackLanguageId);
+                if (currentLanguage is not null && !currentLanguage.Published)
                 {
-                    var currentLanguage = await languageService.GetLanguageByIdAsync(fallbackLanguageId);
-                    if (currentLanguage is not null && !currentLanguage.Published)
-                    {
-                        return product.Name;
-                    }
+                    return product.Name;
                 }
 
                 var localized =

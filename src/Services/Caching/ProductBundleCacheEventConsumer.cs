@@ -7,6 +7,6 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Services.Caching;
 /// Represents the cache event consumer for ProductBundle.
 /// Clears relevant cached data when a ProductBundle is changed.
 /// </summary>
-public class ProductBundleCacheEventConsumer : Nop.Services.Caching.CacheEventConsumer<ProductBundle>
+public class ProductBundleCacheEventConsumer : CacheEventConsumer<ProductBundle>
 {
 }

@@ -7,6 +7,6 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Services.Caching;
 /// Represents the cache event consumer for ProductBundleItem.
 /// Clears relevant cached data when a ProductBundleItem is changed.
 /// </summary>
-public class ProductBundleItemCacheEventConsumer : Nop.Services.Caching.CacheEventConsumer<ProductBundleItem>
+public class ProductBundleItemCacheEventConsumer : CacheEventConsumer<ProductBundleItem>
 {
 }

@@ -609,16 +609,16 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Services
             static async Task<string> GetLocalizedProductNameAsync(
                 ILocalizationService localizationService,
                 Product product,
-                int fallbackLanguageId,
+                int languageId,
                 ILanguageService languageService)
             {
                 if (product is null)
                     return string.Empty;
 
-                if (fallbackLanguageId is 0)
+                if (languageId is 0)
                     return product.Name;
 
-                var currentLanguage = await languageService.GetLanguageByIdAsync(fallbackLanguageId);
+                var currentLanguage = await languageService.GetLanguageByIdAsync(languageId);
                 if (currentLanguage is not null && !currentLanguage.Published)
                 {
                     return product.Name;
@@ -628,7 +628,7 @@ namespace MelveVo.Plugin.Misc.ProductBundles.Services
                     await localizationService.GetLocalizedAsync(
                         product,
                         x => x.Name,
-                        fallbackLanguageId,
+                        languageId,
                         returnDefaultValue: true,
                         ensureTwoPublishedLanguages: false);
 
